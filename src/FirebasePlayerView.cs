@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class FirebasePlayerView : MonoBehaviour {
+
+    public FirebaseMonitor monitor;
+    public string playfab_id;
+
+    public List<FirebaseMonitor.report> list;
+
+	// Use this for initialization
+	void Start () {
+		
+	}
+
+    private void OnGUI()
+    {
+        playfab_id = GUILayout.TextField(playfab_id);
+        if (GUILayout.Button("search"))
+        {
+            Search(playfab_id);
+        }
+    }
+
+    /// <summary>
+    /// Returns each report in which the id appears, once per matching player entry, so a report
+    /// listing the same id twice shows up twice.
+    /// </summary>
+    void Search(string pfid) {
+        var result = monitor.reports.SelectMany(report => report.player, (report, player) =>
+        {
+            return new { report, player };
+        })
+        .Where(a => a.player.playfab_id == pfid)
+        .Select(a => a.report);
+
+
+        this.list = result.ToList();
+    }
+
+    [System.Serializable]
+    public class player_report {
+        public FirebaseMonitor.report game;
+        public string time;
+    }
+}

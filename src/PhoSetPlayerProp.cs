@@ -1,0 +1,5 @@
+using UnityEngine;
+using ExitGames.Client.Photon;
+public class PhoSetPlayerProp : MonoBehaviour
+{
+}

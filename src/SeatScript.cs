@@ -1,0 +1,12 @@
+using Pokdeng;
+using UnityEngine;
+
+public class SeatScript : MonoBehaviour {
+
+    void Start() {
+
+    }
+    
+    public void Click() {
+    }
+}
