@@ -58,7 +58,7 @@ public class HandleCallbackLobby : MonoBehaviour, IPunCallbacks
             "Disconnected from server",
             "Retry",
             ()=>UnityEngine.SceneManagement.SceneManager.LoadScene(MainMenuScene),
-            close: true
+            destory_on_click: true
         );
     }
 
@@ -68,7 +68,7 @@ public class HandleCallbackLobby : MonoBehaviour, IPunCallbacks
             "ไม่สามารถเชื่อมต่อกับเซิฟเวอร์ \n" + cause.ToString(),
             "กลับไปหน้าแรก",
             ()=>MainPlayfab.Singleton.Logout(),
-            close: true
+            destory_on_click: true
         );
     }
 

@@ -513,7 +513,7 @@ public class MainPlayfab : MonoBehaviour {
 					int lobby_limit = LobbyUI.Singleton.NameLimit;
 					foreach (Text txt in LobbyUI.Singleton.Name) {
 						txt.text = result.DisplayName;
-						DataHelper.CutLongText(txt, lobby_limit);
+						txt.SetName(txt.text, lobby_limit);
 					}
 					panel.SetActive (false);
 					updateButton.interactable = true;

@@ -94,7 +94,7 @@ public class PrefabPlayer : MonoBehaviour {
         string sWord = string.Empty;
         
         
-        if (enType != enumCardType.none) {
+        if (enType != enumCardType.None) {
             ps.pcp.textPlayer.color = Color.yellow;
             sWord = enType.ToString();
         } else {
@@ -104,7 +104,7 @@ public class PrefabPlayer : MonoBehaviour {
 
         string sWin = string.Empty;
 
-        if (enWin != enumWinType.none) {
+        if (enWin != enumWinType.None) {
             sWin = enWin.ToString();
         } else {
             sWin = string.Empty;

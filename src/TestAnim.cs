@@ -11,7 +11,7 @@ public class TestAnim : MonoBehaviour
     /// </summary>
     void Start()
     {
-        this.pd.ps.pm.AnimPoolBet(pdDealer, pd, 3, 0, 3000);
+        this.pd.ps.pm.AnimPoolBet(pdDealer, pd, 3, 0, 3000, false);
     }
 
     void Update()

@@ -192,7 +192,7 @@ namespace Pokdeng
                 if (player.IsDisconnect)
                 {
                     if (player.autoplay.Is_DC_continue_playing()) return;
-                    if (PokdengMain.Singleton.gameState == PokdengMain.State.SetUpGame
+                    if (PokdengMain.Singleton.gameState == PokdengMain.State.Waiting
                         || (PokdengMain.Singleton.gameState == PokdengMain.State.NextGame))
                         DeletePlayer(player.playfabId);
                 }

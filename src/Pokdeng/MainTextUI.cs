@@ -144,7 +144,7 @@ namespace Pokdeng
         /// Input is disabled before the callback is invoked, so a repeated click is ignored until
         /// SetButton re-enables it.
         /// </summary>
-        public void ClickYes(int index)
+        public void ClickYes(int index = 0)
         {
             if (!windows[index].canvas.interactable) return;
 
@@ -154,7 +154,7 @@ namespace Pokdeng
 
         }
 
-        public void ClickNo(int index)
+        public void ClickNo(int index = 0)
         {
             if (!windows[index].canvas.interactable) return;
             windows[index].canvas.interactable = false;

@@ -489,7 +489,7 @@ public class PokdengHand : Photon.PunBehaviour
                 }
 
                 midGame = true;
-                if (PokdengMain.Singleton.gameState >= PokdengMain.State.ViewCard)
+                if (PokdengMain.Singleton.gameState >= PokdengMain.State.ViewDealCard)
                 {
                     GetCurrentHandValue(() =>
                     {
@@ -932,7 +932,7 @@ public class PokdengHand : Photon.PunBehaviour
         if (PokdengPlayerScript.LocalPlayer.playfabId != playfabID)
             return;
 
-        if (PokdengMain.Singleton.gameState == PokdengMain.State.Idle || PokdengMain.Singleton.gameState == PokdengMain.State.NextGame)
+        if (PokdengMain.Singleton.gameState == PokdengMain.State.Waiting || PokdengMain.Singleton.gameState == PokdengMain.State.NextGame)
         {
             RemoveSubHand();
         }

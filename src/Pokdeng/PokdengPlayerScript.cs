@@ -222,7 +222,7 @@ namespace Pokdeng {
                 if (!TableRefer.Singleton.isSort)
                     TableRefer.Singleton.SortLocalSeat(this);
 
-                if ((int)PokdengMain.Singleton.gameState > (int)PokdengMain.GameState.ShowCardBefore)
+                if ((int)PokdengMain.Singleton.gameState > (int)PokdengMain.State.EndBet)
                     PokdengMain.Singleton.photonView.RPC("RpcShowBetMoney", PhotonTargets.All);
             }
         }

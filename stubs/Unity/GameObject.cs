@@ -71,6 +71,7 @@ namespace UnityEngine
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.InitSerialized(c, 0);
 			Attach(c);
 			if (IsLive && activeInHierarchy && Engine.deferAwake == 0) Engine.AwakenComponent(c);
 			return c;

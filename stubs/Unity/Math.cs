@@ -1,5 +1,6 @@
 // Stand-in for Unity's value types and maths: Vector2/3, Quaternion, Color, Rect, Mathf, Random, AnimationCurve.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -171,6 +172,7 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
+		public static int Max(params int[] values) { return values.Length == 0 ? 0 : values.Max(); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
@@ -203,6 +205,17 @@ namespace UnityEngine
 		public Keyframe[] keys = new Keyframe[0];
 		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+		public int length { get { return keys.Length; } }
+		public void RemoveKey(int index) { keys = keys.Where((k, i) => i != index).ToArray(); }
+
+		/// <summary>The index of the new key, kept in time order; -1 when a key already sits at that time.</summary>
+		public int AddKey(float time, float value)
+		{
+			if (keys.Any(k => k.time == time)) return -1;
+			keys = keys.Append(new Keyframe(time, value)).OrderBy(k => k.time).ToArray();
+			return Array.FindIndex(keys, k => k.time == time);
+		}
 
 		public float Evaluate(float t)
 		{

@@ -130,6 +130,20 @@ namespace UnityEngine
 			return go;
 		}
 
+		// As Unity's serializer does for a new component: null serializable classes, lists and arrays become empty ones.
+		internal static void InitSerialized(object target, int depth)
+		{
+			foreach (var f in SerializedFields(target.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t == typeof(string) || t.IsValueType) continue;
+				if (!t.IsArray && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+				object value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
+				f.SetValue(target, value);
+				if (depth < 7 && !t.IsArray && !(value is IList)) InitSerialized(value, depth + 1);
+			}
+		}
+
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
 		static FieldInfo[] SerializedFields(Type type)
