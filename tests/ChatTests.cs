@@ -14,28 +14,8 @@ using Xunit;
 /// <summary>
 /// The lobby chat (SocketIOChat, MyChatUI) and the report tools (FirebaseMonitor) against the server stand-in.
 /// </summary>
-public class ChatTests : IClassFixture<ChatTests.Server>
+public class ChatTests : IClassFixture<Server>
 {
-	public class Server : IDisposable
-	{
-		readonly Process node;
-
-		public Server()
-		{
-			string dir = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "stubs/server/server.js"))) dir = Path.GetDirectoryName(dir);
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			node = Process.Start(new ProcessStartInfo("node", "stubs/server/server.js " + port) { WorkingDirectory = dir, RedirectStandardOutput = true });
-			node.StandardOutput.ReadLine();
-			StandIn.Settings.Server = "http://127.0.0.1:" + port;
-		}
-
-		public void Dispose() { node.Kill(); }
-	}
-
 	static void As(string user, string display)
 	{
 		PF_User.info = new GetPlayerCombinedInfoResultPayload { AccountInfo = new UserAccountInfo { Username = user, TitleInfo = new UserTitleInfo { DisplayName = display } } };

@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 /// in its own AssemblyLoadContext (its own engine loop and PhotonNetwork, on its own thread). The owner's RPC
 /// (PhotonGameStateManager.SetState) and synced variable (PUN_VarSerialize / PUN_Var) reach the other device.
 /// </summary>
-public class PhotonTests : IClassFixture<ChatTests.Server>
+public class PhotonTests : IClassFixture<Server>
 {
 	// A networked object as a prefab would hold it: synced variables and a state machine with two states.
 	static void RegisterProbe()

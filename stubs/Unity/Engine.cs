@@ -49,6 +49,9 @@ namespace UnityEngine
 			finally { Scenes.assetMode--; }
 		}
 
+		/// <summary>Host: the roots kept by DontDestroyOnLoad.</summary>
+		public static GameObject[] DontDestroyRoots() { return Scenes.dontDestroy.roots.Where(g => !g.destroyed).ToArray(); }
+
 		internal static IEnumerable<GameObject> LiveObjects() { return live.Where(g => !g.destroyed).ToList(); }
 		internal static void Register(GameObject go) { live.Add(go); }
 

@@ -35,6 +35,16 @@ namespace UnityEngine
 			var dir = new Vector3((2f * pos.x / Screen.width - 1f) * h * aspect, (2f * pos.y / Screen.height - 1f) * h, 1f);
 			return new Ray(transform.position, transform.rotation * dir);
 		}
+
+		/// <summary>The inverse of ScreenPointToRay, for the Host's touches.</summary>
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			float aspect = Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
+			float h = (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			if (local.z <= 0f) return new Vector3(-1f, -1f, local.z);
+			return new Vector3((local.x / (local.z * h * aspect) + 1f) * 0.5f * Screen.width, (local.y / (local.z * h) + 1f) * 0.5f * Screen.height, local.z);
+		}
 	}
 
 	public class Collider : Component

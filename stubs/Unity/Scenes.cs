@@ -20,7 +20,7 @@ namespace UnityEngine
 	{
 		internal static readonly List<KeyValuePair<string, Action>> registry = new List<KeyValuePair<string, Action>>();
 		internal static readonly List<SceneData> loaded = new List<SceneData> { new SceneData { name = "" } };
-		static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
+		internal static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
 		static readonly List<Action> queue = new List<Action>();
 		internal static SceneData active = loaded[0], building;
 		internal static int assetMode;
@@ -152,7 +152,7 @@ namespace UnityEngine
 		internal static readonly Dictionary<string, Func<Object>> registry = new Dictionary<string, Func<Object>>();
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 		/// <summary>Folders whose files are the text assets of Resources (path without extension).</summary>
-		public static readonly List<string> Folders = new List<string>();
+		public static readonly List<string> Folders = new List<string> { Path.Combine(AppContext.BaseDirectory, "Resources") };
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static Object Load(string path) { return Load(path, typeof(Object)); }

@@ -1,7 +1,8 @@
 // Stand-in for the PlayFab backend: the Client API calls the game makes (POST /Client/<ApiName>, PlayFab's JSON
 // envelope, X-Authorization session tickets) and the game's CloudScript functions (CLOUDSCRIPT.md), answered from
 // this module's own memory: accounts, sessions, user and read-only data, virtual currency "11", statistics, and one
-// table round per shared group (a shuffled deck, the hands dealt from it, bets, settled results, reports).
+// table round per shared group (a shuffled deck, the hands dealt from it, bets, settled results, the closing report,
+// which also goes to the Firebase tree's "results" for the admin monitor).
 // Title data, news, content files, the starting balance, the house fee and banned usernames come from playfab-data.json.
 const fs = require('fs');
 const path = require('path');
@@ -13,7 +14,6 @@ const accounts = new Map(); // playfabId -> account
 const byName = new Map();   // username -> account
 const sessions = new Map(); // session ticket -> account
 const groups = new Map();   // shared group id -> table round
-const reports = [];         // CloseRoom reports, oldest first
 
 class ApiError extends Error {
   constructor(error, message, code = 400) { super(message); this.error = error; this.code = code; }
@@ -157,7 +157,6 @@ function closeRound(g, session, port) {
     };
   });
   g.report = { game_id: session || g.id, server_time: new Date().toISOString(), player };
-  reports.push(g.report);
   // The report also goes to the Firebase tree's "results", where the admin monitor reads it.
   const req = http.request({ host: '127.0.0.1', port, method: 'POST', path: '/firebase/results.json' }, (r) => r.resume());
   req.on('error', () => {});
@@ -391,4 +390,3 @@ exports.attach = (ctx) => {
     res.writeHead(200, { 'Content-Type': file.type }).end(Buffer.from(file.base64, 'base64'));
   });
 };
-exports.reports = reports;
