@@ -22,6 +22,13 @@ const fail = (error, message, code) => { throw new ApiError(error, message, code
 const hex = (n) => crypto.randomBytes(n).toString('hex').toUpperCase();
 const record = (value) => ({ Value: String(value), LastUpdated: new Date().toISOString(), Permission: 'Private' });
 
+// A bot plays for a disconnected player: the money at that moment is kept as "dc_money", which the next login
+// compares with the money then (kept once between two logins, whatever rounds the bots play meanwhile).
+function markDisconnected(acct) {
+  if (acct.dcMarked) return;
+  acct.dcMarked = true;
+  setReadOnly(acct, 'dc_money', Math.floor(money(acct) / 100));
+}
 function account(id) {
   return accounts.get(id) || fail('AccountNotFound', 'Account not found: ' + id);
 }
@@ -214,13 +221,17 @@ const cloudScript = {
     return handJson((g && g.hands[`${me.id}_${a.index}`]) || []);
   },
   Bot_ShouldICall3RdCard(a) {
-    const acct = ownerOf(a.player_id), cards = groupOfHand(a.player_id).hands[a.player_id], v = evaluate(cards);
+    const acct = ownerOf(a.player_id);
+    markDisconnected(acct);
+    const cards = groupOfHand(a.player_id).hands[a.player_id], v = evaluate(cards);
     if (cards.length !== 2 || v.type === 'pok') return { Call3rdCard: false };
     const limit = v.deng > 1 ? readInt(acct, 'bot_call2', 3) : readInt(acct, 'bot_call', 3);
     return { Call3rdCard: v.score <= limit || v.score <= 3 };
   },
   Bot_ShouldTest3Card(a) {
-    const acct = account(a.player_id), g = group(acct.group), v = evaluate(g.hands[dealerHand(g, acct.id)]);
+    const acct = account(a.player_id);
+    markDisconnected(acct);
+    const g = group(acct.group), v = evaluate(g.hands[dealerHand(g, acct.id)]);
     const on = acct.userData.bot_test_3 && acct.userData.bot_test_3.Value.toLowerCase() === 'true';
     return { test: !!on && v.score >= readInt(acct, 'bot_test_3_call', 4) };
   },
@@ -320,6 +331,7 @@ const api = {
     const acct = byName.get(b.Username) || fail('AccountNotFound', 'User not found');
     if (acct.password !== b.Password) fail('InvalidUsernameOrPassword', 'Invalid username or password');
     if (banned(acct)) fail('AccountBanned', 'The account making this request is currently banned');
+    acct.dcMarked = false;
     return login(acct, b.InfoRequestParameters);
   },
   UpdateUserTitleDisplayName(b, me) {
