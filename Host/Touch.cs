@@ -41,7 +41,8 @@ namespace Host
 			{
 				if (!lines.TryTake(out string line)) return;
 				if (string.IsNullOrWhiteSpace(line)) return;
-				current = Run(line);
+				try { current = Run(line); }
+				catch (Exception e) { Reply("error: " + e.Message); return; }
 			}
 			bool more;
 			try { more = current.MoveNext(); }
@@ -70,7 +71,13 @@ namespace Host
 				case "texts": foreach (var t in Texts(arg)) Reply(t); break;
 				case "buttons": foreach (var t in Clickables()) Reply(t); break;
 				case "gui": foreach (var t in GUI.Shown) Reply(t); break;
-				case "press": GUI.Press(arg, rest == "" ? 0 : int.Parse(rest)); return Frames(2);
+				case "press":
+					// The label may hold spaces; a last word that is a number is N (a label ending in a number needs N).
+					string label = (arg + " " + rest).Trim();
+					int space = label.LastIndexOf(' '), nth = 0;
+					if (space > 0 && int.TryParse(label.Substring(space + 1), out nth)) label = label.Substring(0, space);
+					GUI.Press(label, nth);
+					return Frames(2);
 				case "guitype": GUI.Type(int.Parse(arg), rest); return Frames(2);
 				case "wait": return Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 				case "quit": Quit = true; break;

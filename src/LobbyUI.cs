@@ -60,7 +60,7 @@ public class LobbyUI : Photon.PunBehaviour
     {
         var info = PF_User.info;
         foreach (Text txt in Name)
-            txt.SetName(info.AccountInfo.TitleInfo.DisplayName, NameLimit);
+            txt.SetName(info.AccountInfo.TitleInfo.DisplayName ?? PF_User.UserName, NameLimit);
 
         money.text = (info.UserVirtualCurrency["11"] / 100f).ToString("N2");
         pok.text = ReadOnly("pok");

@@ -444,6 +444,7 @@ public class MainPlayfab : MonoBehaviour {
 				UserReadOnlyDataKeys = readonlyKeys,
 				GetUserData = true,
 				UserDataKeys = new List<string>() {"avatar"},
+				GetTitleData = true,
 			}
 		};
 

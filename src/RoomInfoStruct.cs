@@ -61,9 +61,21 @@ public struct RoomInfoStruct
         return (betMax - betMin) / option_max;
     }
 
+    /// <summary>
+    /// RoomScript puts one digit in front of the packed list, so the first entry also matches
+    /// without its leading digit.
+    /// </summary>
     public bool IsInRoom(string username)
     {
-        return !string.IsNullOrEmpty(username) && users.Contains(username);
+        if (string.IsNullOrEmpty(username))
+            return false;
+        string[] list = RoomHelper.GetUsers(users);
+        for (int i = 0; i < list.Length; i++)
+        {
+            if (list[i] == username || (i == 0 && char.IsDigit(list[i][0]) && list[i].Substring(1) == username))
+                return true;
+        }
+        return false;
     }
 
     public bool IsRoomFull()

@@ -21,9 +21,10 @@ public class TestPrefabsCard : MonoBehaviour {
         pc.iNum = Random.Range(0, 52);
         pc.iNumMain = pc.iNum / 13;
         pc.iNumSub = pc.iNum % 13;
+        int iNumSub = pc.iNumSub;
 
         ddCardMain.value = pc.iNumMain;
-        ddCardSub.value = pc.iNumSub;
+        ddCardSub.value = iNumSub;
     }
 
     /// <summary>

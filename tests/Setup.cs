@@ -29,7 +29,24 @@ public class Server : IDisposable
 		StandIn.Settings.Server = "http://127.0.0.1:" + port;
 	}
 
-	public void Dispose() { node.Kill(); }
+	public void Dispose()
+	{
+		Reset();
+		node.Kill();
+	}
+
+	// What a test class ran in this process ends with it: every scene's objects (their sockets close with them),
+	// the Photon connection and the signed-in user.
+	static void Reset()
+	{
+		var roots = new List<UnityEngine.GameObject>(UnityEngine.Engine.DontDestroyRoots());
+		for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; i++)
+			roots.AddRange(UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects());
+		foreach (var root in roots) UnityEngine.Object.DestroyImmediate(root);
+		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
+		UnityEngine.Engine.RunFor(0.3f);
+		PF_User.Clear();
+	}
 }
 
 /// <summary>
@@ -58,12 +75,21 @@ public class Player : IDisposable
 		host.StandardInput.WriteLine(line);
 		host.StandardInput.Flush();
 		var output = new List<string>();
-		for (string l = host.StandardOutput.ReadLine(); l != "ok"; l = host.StandardOutput.ReadLine())
+		for (string l = Next(line); l != "ok"; l = Next(line))
 		{
 			if (l == null || l.StartsWith("error: ")) throw new InvalidOperationException(line + " -> " + (l ?? "Host ended") + "\n" + string.Join("\n", Log));
 			output.Add(l);
 		}
 		return output;
+	}
+
+	// A touch that gets no answer in two minutes ends the Host, so a stuck game fails its test instead of hanging the run.
+	string Next(string line)
+	{
+		var read = host.StandardOutput.ReadLineAsync();
+		if (read.Wait(TimeSpan.FromMinutes(2))) return read.Result;
+		host.Kill();
+		throw new TimeoutException(line + " -> no answer\n" + string.Join("\n", Log));
 	}
 
 	/// <summary>Waits until a visible text holds the word; returns that line.</summary>

@@ -222,7 +222,7 @@ namespace Pokdeng
         [Header("Reference")]
         public GameObject DealerQuitButton;
         public GameObject RequestDealerButton;
-        Text requestButtonText;
+        Text requestButtonText { get { return RequestDealerButton.GetComponentInChildren<Text>(true); } }
 
         public int DealerQueue
         {

@@ -433,8 +433,8 @@ namespace Pokdeng {
             TableRefer.Singleton.isSort = false;
             // Seat 9 is the dealer seat. The new dealer's main hand moves there, and its extra
             // hands are destroyed and their seats freed.
-            table.SwitchSeat(9, hand1.seat);
             hand1.seat = 9;
+            table.SwitchSeat(9, hand1_seat);
             PokdengPlayerScript.LocalPlayer.RemoveSubHand();
             if (PokdengPlayerScript.LocalPlayer.hand2 != -1) {
                 PokdengHand hand2 = PhotonView.Find(PokdengPlayerScript.LocalPlayer.hand2).GetComponent<PokdengHand>();

@@ -114,6 +114,9 @@ namespace UnityEngine
 			{
 				JsonObjectContract c = base.CreateObjectContract(objectType);
 				c.MemberSerialization = MemberSerialization.Fields;
+				// As Unity: a class with no parameterless constructor is made without calling a constructor.
+				if (!objectType.IsAbstract && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+					c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
 				return c;
 			}
 		}

@@ -91,9 +91,14 @@ namespace UnityEngine
 			while (posted.TryDequeue(out var action)) Guard(action);
 			Scenes.ProcessLoads();
 			Guard(() => Frame?.Invoke());
-			List<MonoBehaviour> behaviours = Behaviours();
-			foreach (var mb in behaviours)
-				if (!mb.started && Runs(mb)) { mb.started = true; Messages.CallStart(mb); }
+			// As Unity: scripts made during the Start pass (instantiated in a Start) also start before any Update.
+			for (int round = 0; round < 10; round++)
+			{
+				var due = Behaviours().Where(mb => !mb.started && Runs(mb)).ToList();
+				if (due.Count == 0) break;
+				foreach (var mb in due)
+					if (!mb.started && Runs(mb)) { mb.started = true; Messages.CallStart(mb); }
+			}
 			fixedAccumulator += dt;
 			int fixedSteps = 0;
 			while (fixedAccumulator >= Time.fixedDeltaTime && fixedSteps++ < 5)

@@ -31,8 +31,7 @@ namespace UnityEngine
 			transformField = new RectTransform();
 			Attach(transformField);
 			if (parent != null) { sceneData = parent.gameObject.sceneData; transformField.SetParentRaw(parent); }
-			else sceneData = Scenes.SceneForNewObject();
-			sceneData?.roots.Add(this);
+			else { sceneData = Scenes.SceneForNewObject(); sceneData?.roots.Add(this); }
 			if (sceneData != null) Engine.Register(this);
 		}
 

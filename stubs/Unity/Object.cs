@@ -130,13 +130,14 @@ namespace UnityEngine
 			return go;
 		}
 
-		// As Unity's serializer does for a new component: null serializable classes, lists and arrays become empty ones.
+		// As Unity's serializer does for a new component: null strings, serializable classes, lists and arrays become empty ones.
 		internal static void InitSerialized(object target, int depth)
 		{
 			foreach (var f in SerializedFields(target.GetType()))
 			{
 				Type t = f.FieldType;
-				if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t == typeof(string) || t.IsValueType) continue;
+				if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+				if (t == typeof(string)) { f.SetValue(target, ""); continue; }
 				if (!t.IsArray && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
 				object value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
 				f.SetValue(target, value);
@@ -200,7 +201,9 @@ namespace UnityEngine
 				foreach (object item in list) copy.Add(CopyValue(item, vt.GetGenericArguments()[0], map, depth + 1));
 				return copy;
 			}
-			object clone = vt.IsValueType ? value : Activator.CreateInstance(vt, true);
+			// As Unity's serializer, a class without a parameterless constructor is made without calling one.
+			object clone = vt.IsValueType ? value : vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(vt, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
 			if (vt.IsValueType) { clone = value; }
 			CopyFieldsBoxed(value, ref clone, map, depth + 1);
 			return clone;

@@ -35,6 +35,10 @@ public class NetworkingPeer
 
 	readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
 	readonly Dictionary<int, int> replayOwners = new Dictionary<int, int>();
+	// Delta compression, as PUN's ReliableDeltaCompressed: a view's data goes out only when it changed (or a player
+	// joined), and a received value equal to the last one is handed on as that same object.
+	readonly Dictionary<int, string> lastSent = new Dictionary<int, string>();
+	readonly Dictionary<(int, int), object[]> lastReceived = new Dictionary<(int, int), object[]>();
 	readonly Stopwatch clock = Stopwatch.StartNew();
 	double serverOffset, lastPing, lastSerialize;
 	string gameVersion;
@@ -175,6 +179,9 @@ public class NetworkingPeer
 				catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 				data.Add(Wire.PackAll(stream.data));
 			}
+			string sent = data.ToString(Formatting.None);
+			if (lastSent.TryGetValue(view.viewID, out string before) && before == sent) continue;
+			lastSent[view.viewID] = sent;
 			if (data.Any(d => d.HasValues)) list.Add(new JArray(view.viewID, data));
 		}
 		if (list.Count > 0) Send(new JObject { ["op"] = "ser", ["d"] = list });
@@ -219,6 +226,7 @@ public class NetworkingPeer
 				break;
 			case "player":
 				PhotonPlayer joined = AddPlayer(m["player"]);
+				lastSent.Clear();
 				Call("OnPhotonPlayerConnected", joined);
 				break;
 			case "gone": PlayerGone((int)m["actor"], (int)m["master"]); break;
@@ -236,6 +244,7 @@ public class NetworkingPeer
 				break;
 			case "master":
 				masterId = (int)m["actor"];
+				lastSent.Clear();
 				Call("OnMasterClientSwitched", Player(masterId));
 				break;
 			case "kick":
@@ -264,6 +273,7 @@ public class NetworkingPeer
 				PhotonView owned = View((int)m["v"]);
 				if (owned == null) break;
 				int previous = owned.ownerId;
+				lastSent.Remove(owned.viewID);
 				owned.ownerId = (int)m["actor"];
 				Call("OnOwnershipTransfered", new object[] { owned, Player(owned.ownerId), Player(previous) });
 				break;
@@ -313,6 +323,7 @@ public class NetworkingPeer
 		if (newMaster != masterId)
 		{
 			masterId = newMaster;
+			lastSent.Clear();
 			Call("OnMasterClientSwitched", Player(newMaster));
 		}
 		if (room.autoCleanUp)
@@ -331,6 +342,8 @@ public class NetworkingPeer
 		if (room == null) return;
 		bool cleanup = room.autoCleanUp;
 		room = null;
+		lastSent.Clear();
+		lastReceived.Clear();
 		leaving = false;
 		actors.Clear();
 		masterId = 0;
@@ -625,7 +638,12 @@ public class NetworkingPeer
 			foreach (MonoBehaviour mb in Observed(view).ToList())
 			{
 				if (i >= data.Count()) break;
-				try { Serialize(mb, new PhotonStream(false, Wire.UnpackAll(data[i++])), info); }
+				object[] values = Wire.UnpackAll(data[i]);
+				if (lastReceived.TryGetValue((view.viewID, i), out object[] last))
+					for (int k = 0; k < values.Length && k < last.Length; k++)
+						if (Equals(values[k], last[k])) values[k] = last[k];
+				lastReceived[(view.viewID, i++)] = values;
+				try { Serialize(mb, new PhotonStream(false, values), info); }
 				catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 			}
 		}

@@ -77,6 +77,9 @@ namespace UnitySocketIO.SocketIO
 
 		public override void Close() { Run(client.DisconnectAsync()); }
 
+		// The connection belongs to the component: it ends with it.
+		void OnDestroy() { if (client != null && client.Connected) Close(); }
+
 		public override void Emit(string e) { Run(client.EmitAsync(e)); }
 
 		public override void Emit(string e, Action<string> action) { Run(client.EmitAsync(e, Ack(action))); }
