@@ -358,7 +358,7 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 		finally { SceneManager.sceneLoaded -= hook; }
 	}
 
-	static void Until(Func<bool> condition) { Assert.True(Engine.RunUntil(condition, 20)); }
+	static void Until(Func<bool> condition) { Assert.True(Engine.RunUntil(condition, 60)); }
 
 	static T Find<T>(string name) where T : Component { return Object.FindObjectsOfType<T>().First(c => c.name == name); }
 

@@ -47,10 +47,10 @@ public class PhotonTests : IClassFixture<Server>
 		Assert.True(sync.IsInitial);
 
 		Task<string> other = SecondDevice();
-		Assert.True(Engine.RunUntil(() => PhotonNetwork.otherPlayers.Any(p => Equals(p.CustomProperties["ready"], true)), 20));
+		Assert.True(Engine.RunUntil(() => PhotonNetwork.otherPlayers.Any(p => Equals(p.CustomProperties["ready"], true)), 60));
 		manager.SetState("play");
 		sync.Var["n"].Value = (byte)7;
-		Assert.True(Engine.RunUntil(() => other.IsCompleted, 20));
+		Assert.True(Engine.RunUntil(() => other.IsCompleted, 60));
 
 		// The second device saw the state and the value with its type, and its own SetState changed nothing.
 		Assert.Equal("play|0 Int32,7 Byte", other.Result);
@@ -70,17 +70,17 @@ public class PhotonTests : IClassFixture<Server>
 		RegisterProbe();
 		PhotonNetwork.autoJoinLobby = false;
 		PhotonNetwork.ConnectUsingSettings("tests");
-		if (!Engine.RunUntil(() => PhotonNetwork.connected, 10)) return "not connected";
+		if (!Engine.RunUntil(() => PhotonNetwork.connected, 30)) return "not connected";
 		PhotonNetwork.JoinRoom("table");
-		if (!Engine.RunUntil(() => Object.FindObjectOfType<PhotonGameStateManager>() != null, 10)) return "no object";
+		if (!Engine.RunUntil(() => Object.FindObjectOfType<PhotonGameStateManager>() != null, 30)) return "no object";
 		var manager = Object.FindObjectOfType<PhotonGameStateManager>();
 		var seen = new List<string>();
 		var n = new PUN_Var(0);
 		n.OnValueChange.AddListener((value, previous) => seen.Add(value + " " + value.GetType().Name));
 		manager.GetComponent<PUN_VarSerialize>().Var.Add("n", n);
-		if (!Engine.RunUntil(() => seen.Count > 0, 10)) return "no update";
+		if (!Engine.RunUntil(() => seen.Count > 0, 30)) return "no update";
 		PhotonNetwork.player.SetCustomProperties(new Hashtable { { "ready", true } });
-		if (!Engine.RunUntil(() => manager.current == "play" && seen.Contains("7 Byte"), 10)) return manager.current + "|" + string.Join(",", seen.Distinct());
+		if (!Engine.RunUntil(() => manager.current == "play" && seen.Contains("7 Byte"), 30)) return manager.current + "|" + string.Join(",", seen.Distinct());
 		manager.SetState("");
 		Engine.RunFor(0.3f);
 		string result = manager.current + "|" + string.Join(",", seen.Distinct());

@@ -48,7 +48,7 @@ namespace Host
 		static void BuildTable()
 		{
 			var root = Build.Obj("GamePlay");
-			var lang = Build.Obj<LocalizationManager>("Localization", root.transform);
+			Build.Obj<LocalizationManager>("Localization", root.transform);
 			CardDeck deck = Demos.Deck(root.transform);
 
 			// The seats: index i shows position i + 1; each client shows itself at position 5 (PhoPlayerSync).
