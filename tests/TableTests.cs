@@ -412,12 +412,14 @@ public class TableTests : IClassFixture<Server>
 
 			// A whole round after the settings: the drawn card follows them.
 			WaitLog(player, "to: Bet", 90, Logged(player, "to: Bet"));
-			int round = Logged(dealer, "\"game_id\""), dealt = Logged(player, "pfid: ");
+			int round = Logged(dealer, "\"game_id\""), dealt = Logged(player, "pfid: "), seen = Log(player).Count;
 			var two = JObject.Parse(WaitLog(player, "pfid: ", 60, dealt).Split(new[] { ' ' }, 4)[3]);
 			JObject report = Finish(dealer, round);
 			var hand = report["player"].First(h => (string)h["playfab_id"] == PlayFabId(player));
-			bool draw = (string)two["type"] != "pok" && (int)two["score"] <= 6;
-			output.WriteLine("two cards: " + two + " drew: " + ((int)hand["card_3"] >= 0));
+			// (A round without questions, a dealer's pok, draws nothing.)
+			bool asked = Log(player).Skip(seen).Any(l => l.Contains("to: CallCard"));
+			bool draw = asked && (string)two["type"] != "pok" && (int)two["score"] <= 6;
+			output.WriteLine("two cards: " + two + " asked: " + asked + " drew: " + ((int)hand["card_3"] >= 0));
 			Assert.Equal(draw, (int)hand["card_3"] >= 0);
 
 			// The device drops while betting; the dealer's table marks the hand and the bot plays it.
@@ -451,7 +453,8 @@ public class TableTests : IClassFixture<Server>
 	}
 
 	// T11, T9: a player asks to be the dealer (NewDealerWindow), the dealer sees the request and quits dealing; at the
-	// end of the round the seats are swapped. The old dealer, now a player, leaves when the round ends; then the new
+	// end of the round the seats are swapped (as the new dealer's table shows them: the game's reset RPC can overtake
+	// the seat's update on the other tables). The old dealer, now a player, leaves when the round ends; then the new
 	// dealer leaves, which closes the game for the one left.
 	[Fact]
 	public void The_dealer_hands_over_then_players_leave_and_the_dealer_leaving_closes_the_game()
@@ -467,11 +470,11 @@ public class TableTests : IClassFixture<Server>
 			Until(dealer, "buttons", "QuitDealer");
 			dealer.Touch("click QuitDealer");
 			var end = DateTime.UtcNow.AddSeconds(150);
-			while (HandLine(other, names[player], 0, "SubHand") == null || HandLine(other, names[dealer], 1, "SubHand") == null)
+			while (HandLine(player, names[player], 0, "SubHand") == null || HandLine(player, names[dealer], 1, "SubHand") == null)
 			{
-				Assert.True(DateTime.UtcNow < end, "no hand-over:\n" + string.Join("\n", other.Touch("texts [Online]")));
+				Assert.True(DateTime.UtcNow < end, "no hand-over:\n" + string.Join("\n", player.Touch("texts [Online]")));
 				foreach (Player p in all) Answer(p, w => false);
-				other.Touch("wait 0.3");
+				player.Touch("wait 0.3");
 			}
 
 			dealer.Touch("click Quit");
@@ -497,7 +500,7 @@ public class TableTests : IClassFixture<Server>
 		try
 		{
 			Table(dealer, new[] { player }, 2, 2000, 200);
-			WaitLog(player, "to: CallCard", 90);
+			player.Touch("wait 8");
 			Assert.All(player.Touch("buttons").Where(l => l.Contains("EmptySeat")), l => Assert.Contains("not interactable", l));
 			for (int round = 0; ; round++)
 			{

@@ -36,8 +36,9 @@ public class NetworkingPeer
 	readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
 	readonly Dictionary<int, int> replayOwners = new Dictionary<int, int>();
 	// Delta compression, as PUN's ReliableDeltaCompressed: a view's data goes out only when it changed (or a player
-	// joined), and a received value equal to the last one is handed on as that same object.
-	readonly Dictionary<int, string> lastSent = new Dictionary<int, string>();
+	// joined, or once a second for a script that reads it late), and a received value equal to the last one is handed
+	// on as that same object.
+	readonly Dictionary<int, KeyValuePair<string, double>> lastSent = new Dictionary<int, KeyValuePair<string, double>>();
 	readonly Dictionary<(int, int), object[]> lastReceived = new Dictionary<(int, int), object[]>();
 	readonly Stopwatch clock = Stopwatch.StartNew();
 	double serverOffset, lastPing, lastSerialize;
@@ -180,8 +181,8 @@ public class NetworkingPeer
 				data.Add(Wire.PackAll(stream.data));
 			}
 			string sent = data.ToString(Formatting.None);
-			if (lastSent.TryGetValue(view.viewID, out string before) && before == sent) continue;
-			lastSent[view.viewID] = sent;
+			if (lastSent.TryGetValue(view.viewID, out var before) && before.Key == sent && Now - before.Value < 1000) continue;
+			lastSent[view.viewID] = new KeyValuePair<string, double>(sent, Now);
 			if (data.Any(d => d.HasValues)) list.Add(new JArray(view.viewID, data));
 		}
 		if (list.Count > 0) Send(new JObject { ["op"] = "ser", ["d"] = list });
