@@ -46,14 +46,7 @@ public class LobbyRoomsTests : IClassFixture<Server>
 	// Repeats a touch until one of its lines holds the word (and passes the test); returns that line.
 	static string Until(Player p, string touch, string word, Func<string, bool> test = null, double seconds = 20)
 	{
-		var end = DateTime.UtcNow.AddSeconds(seconds);
-		while (true)
-		{
-			string line = p.Touch(touch).FirstOrDefault(l => l.Contains(word) && (test == null || test(l)));
-			if (line != null) return line;
-			if (DateTime.UtcNow > end) throw new TimeoutException(touch + ": nothing holds " + word + "\n" + string.Join("\n", p.Touch(touch)));
-			p.Touch("wait 0.2");
-		}
+		return p.Until(touch, word, test, seconds);
 	}
 
 	static void Gone(Player p, string touch, string word, double seconds = 20)

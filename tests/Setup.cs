@@ -92,6 +92,19 @@ public class Player : IDisposable
 		throw new TimeoutException(line + " -> no answer\n" + string.Join("\n", Log));
 	}
 
+	/// <summary>Repeats a touch until a line of its answer holds the word (and passes the test); returns that line.</summary>
+	public string Until(string touch, string word, Func<string, bool> test, double seconds)
+	{
+		var end = DateTime.UtcNow.AddSeconds(seconds);
+		while (true)
+		{
+			string line = Touch(touch).Find(l => l.Contains(word) && (test == null || test(l)));
+			if (line != null) return line;
+			if (DateTime.UtcNow > end) throw new TimeoutException(touch + ": nothing holds " + word + "\n" + string.Join("\n", Touch(touch)));
+			Touch("wait 0.2");
+		}
+	}
+
 	/// <summary>Waits until a visible text holds the word; returns that line.</summary>
 	public string WaitText(string word, double seconds = 20)
 	{

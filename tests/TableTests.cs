@@ -98,14 +98,7 @@ public class TableTests : IClassFixture<Server>
 	// Repeats a touch until one of its lines holds the word (and passes the test); returns that line.
 	static string Until(Player p, string touch, string word, Func<string, bool> test = null, double seconds = 30)
 	{
-		var end = DateTime.UtcNow.AddSeconds(seconds);
-		while (true)
-		{
-			string line = p.Touch(touch).FirstOrDefault(l => l.Contains(word) && (test == null || test(l)));
-			if (line != null) return line;
-			if (DateTime.UtcNow > end) throw new TimeoutException(touch + ": nothing holds " + word + "\n" + string.Join("\n", p.Touch(touch)));
-			p.Touch("wait 0.2");
-		}
+		return p.Until(touch, word, test, seconds);
 	}
 
 	static List<string> Log(Player p)
