@@ -181,6 +181,14 @@ public class LobbyRoomsTests : IClassFixture<Server>
 	}
 
 	[Fact]
+	public void A_chat_record_is_read_through_its_nested_json()
+	{
+		var rec = new SocketIOChat._NewMessage { username = "frank", message = "{\"channel\":\"public\",\"message\":\"hi\"}" };
+		Assert.Equal("public", rec.GetMessage.channel);
+		Assert.Equal("frank: hi", rec.ToString());
+	}
+
+	[Fact]
 	public void L14_a_private_message_opens_the_private_chat_on_the_receiver()
 	{
 		Player[] players = SignUp(new[] { "3141", "Whisper14" }, new[] { "3142", "Hearer14" });
