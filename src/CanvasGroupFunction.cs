@@ -22,6 +22,7 @@ public class CanvasGroupFunction : MonoBehaviour
 
     public Image fillImage;
     public Transform scaleObject;
+    Coroutine fading;
 
     [ContextMenu("Set Enable")]
     void SetShow()
@@ -132,7 +133,7 @@ public class CanvasGroupFunction : MonoBehaviour
         if (show)
         {
             gameObject.SetActive(true);
-            StartCoroutine(fade_in());
+            fading = StartCoroutine(fade_in());
         }
         else
         {
@@ -140,7 +141,7 @@ public class CanvasGroupFunction : MonoBehaviour
             // hiding.
             if (!gameObject.activeSelf)
                 gameObject.SetActive(true);
-            StartCoroutine(fade_out());
+            fading = StartCoroutine(fade_out());
         }
     }
 
@@ -169,9 +170,10 @@ public class CanvasGroupFunction : MonoBehaviour
 
     IEnumerator fade_in()
     {
-        // This stops a new enumerator instance, not a running one, so an earlier fade_out may
-        // still be going.
-        StopCoroutine(fade_out());
+        // StartCoroutine runs this up to its first yield before fading takes the new handle, so
+        // fading still holds the earlier fade, which stops here.
+        if (fading != null)
+            StopCoroutine(fading);
         canvas.blocksRaycasts = true;
 
         float value = 0f;
@@ -197,7 +199,8 @@ public class CanvasGroupFunction : MonoBehaviour
 
     IEnumerator fade_out()
     {
-        StopCoroutine(fade_in());
+        if (fading != null)
+            StopCoroutine(fading);
         canvas.interactable = false;
 
         float value = 0f;

@@ -155,13 +155,13 @@ public class CreateRoomUI : PunBehaviour
             clone.transform.SetParent(refer.betRoot, false);
             clone.GetComponentInChildren<Text>().text = item.ToString("N0");
             var toggle = clone.GetComponent<Toggle>();
-            // A foreach variable is a new copy each pass in C# 5 and later, so each toggle keeps
-            // its own bet.
+            // The label shows the bet; the toggle picks the tier at its own place in the list, as
+            // SetBetMoney takes an index into betUI.buttons.
             toggle.onValueChanged.AddListener((bool bValue) =>
             {
                 if (bValue)
                 {
-                    SetBetMoney(item);
+                    SetBetMoney(refer.betTemp.IndexOf(clone));
                 }
             });
 
@@ -203,7 +203,7 @@ public class CreateRoomUI : PunBehaviour
         SimClickHelper.Click(refer.betTemp[0].GetComponent<Toggle>());
         SimClickHelper.Click(refer.timeTemp[0].GetComponent<Toggle>());
 
-        // The tier picked in the bet UI overrides the bet from the toggle just clicked.
+        // The tier picked in the bet UI overrides the tier from the toggle just clicked.
         SetBetMoney(betUI.currentOption);
     }
 
@@ -247,11 +247,12 @@ public class CreateRoomUI : PunBehaviour
 
     public void OnPasswordEnd(InputField field)
     {
-        // Shorter passwords clear the field, which together with maxPassLength means exactly four
-        // characters.
+        // Shorter passwords clear the field and the password, which together with maxPassLength
+        // means exactly four characters.
         if (field.text.Length < 4)
         {
             field.text = string.Empty;
+            info.password = string.Empty;
             return;
         }
 
@@ -279,8 +280,10 @@ public class CreateRoomUI : PunBehaviour
 
     public void MinField(string value)
     {
-        // int.Parse throws on empty or non-numeric input, and the value is not bounded.
-        int val = int.Parse(value);
+        // Empty or non-numeric input leaves the minimum as it was; the value is not bounded.
+        int val;
+        if (!int.TryParse(value, System.Globalization.NumberStyles.Number, null, out val))
+            return;
         betUI.vipButton.min = val;
         betUI.buttons[betUI.buttons.Length - 1].min = val;
 
@@ -289,7 +292,9 @@ public class CreateRoomUI : PunBehaviour
 
     public void MaxField(string value)
     {
-        int val = int.Parse(value);
+        int val;
+        if (!int.TryParse(value, System.Globalization.NumberStyles.Number, null, out val))
+            return;
         betUI.vipButton.max = val;
         betUI.buttons[betUI.buttons.Length - 1].max = val;
         // Unlike OnStart, this drops the "ทุน >" label and the thousands separator.

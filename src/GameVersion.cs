@@ -27,9 +27,9 @@ public class GameVersion : MonoBehaviour {
 
 	public void DoOnLogin() {
 		Debug.Log("server version: " + PF_User.info.TitleData["version"] + ", game version: " + Application.version);
-		// Versions compare as floats, so "1.10" equals "1.1" and a version with two dots throws.
-		var current = float.Parse(Application.version);
-		var server = float.Parse(PF_User.info.TitleData["version"]);
+		// Versions compare part by part, so "1.10" is newer than "1.9".
+		var current = new System.Version(Application.version);
+		var server = new System.Version(PF_User.info.TitleData["version"]);
 		if (current > server) {
 
 			state = Version.Higher;

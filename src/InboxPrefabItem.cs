@@ -104,9 +104,9 @@ public class InboxPrefabItem : MonoBehaviour
             },
             delegate (PlayFabError e)
             {
-                // On failure only this button is re-enabled; the list's canvas stays
-                // non-interactable.
+                // On failure the mail stays, and its button and the list are usable again.
                 deleteButton.interactable = true;
+                ui.canvas.interactable = true;
             });
     }
 

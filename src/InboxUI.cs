@@ -75,6 +75,7 @@ public class InboxUI : MonoBehaviour
     IEnumerator UpdateDeleteAll()
     {
         int flag = 0;
+        bool failed = false;
         // Integer division: with max 25 and limit 10 only slots 0 to 19 would be removed.
         int time = max / limit;
         canvas.interactable = false;
@@ -96,17 +97,24 @@ public class InboxUI : MonoBehaviour
                 },
                 delegate (PlayFabError e)
                 {
+                    failed = true;
                 });
 
             // Spaces out the batch requests by one second each.
             yield return new WaitForSeconds(1);
         }
 
-        // Waits until every batch succeeds; a failed batch never increments flag, so this loop
-        // then never ends and the canvas stays locked.
-        while (flag != time)
+        // Waits until every batch succeeds; after a failed batch the list stays as it is, usable
+        // again, and the next refresh shows what the server still holds.
+        while (flag != time && !failed)
         {
             yield return new WaitForSeconds(0.25f);
+        }
+        if (failed)
+        {
+            canvas.interactable = true;
+            deleteAllButton.interactable = true;
+            yield break;
         }
         temp.Data.Clear();
         canvas.interactable = true;

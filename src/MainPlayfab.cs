@@ -169,7 +169,7 @@ public class MainPlayfab : MonoBehaviour {
 			Login();
 
 		}, (PlayFabError error) => {
-			Callback_RegisterAccount(result);
+			ErrorScript.Popup (error.ErrorMessage, "OK", () => Callback_RegisterAccount(result));
 		});
 
 	}
@@ -300,7 +300,8 @@ public class MainPlayfab : MonoBehaviour {
 			return;
 		}
 
-		request.Password = login.Password.text.Substring(0, 4) + login.Password.text.Substring(0, 4);
+		string pin = login.Password.text.Substring(0, Math.Min(4, login.Password.text.Length));
+		request.Password = pin + pin;
 
 		PlayFabClientAPI.LoginWithPlayFab (request, Callback_Login, 
 			(PlayFabError error)=>{
@@ -399,6 +400,8 @@ public class MainPlayfab : MonoBehaviour {
 								login.OnLogined.Invoke ();
 							});
 
+					} else {
+						login.OnLogined.Invoke ();
 					}
 
 				}, (IDictionary<string, string>)null);
@@ -431,6 +434,7 @@ public class MainPlayfab : MonoBehaviour {
 	public void DoTestLogin() {
 
 		PF_User.FacebookName = TestLogin.ID.text;
+		start_login_time = Time.time;
 
 		var request = new LoginWithPlayFabRequest () {
 			Username = TestLogin.ID.text,

@@ -164,10 +164,10 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
     [ContextMenu("test online")]
     void SimulateGetMessages()
     {
-        // Setting the flag false first ends the loop of an earlier simulation at its next wake-up,
-        // though the new coroutine sets it true again before that check.
-        IsTestingOnline = false;
-        StartCoroutine(UpdateSim());
+        // An earlier simulation is stopped, so one loop feeds the fake pings.
+        if (simulation != null)
+            StopCoroutine(simulation);
+        simulation = StartCoroutine(UpdateSim());
     }
 
     IEnumerator UpdateSim()
@@ -187,11 +187,11 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
                 , "100000000000005"   },
                 new object[]
                 {
-                    online.GetEchoString("100000000000001")
-                    , online.GetEchoString("100000000000002")
-                    , online.GetEchoString("100000000000003")
-                    , online.GetEchoString("100000000000004")
-                    , online.GetEchoString("100000000000005")
+                    JsonUtility.ToJson(new GotMessage { message = online.GetEchoString("100000000000001") })
+                    , JsonUtility.ToJson(new GotMessage { message = online.GetEchoString("100000000000002") })
+                    , JsonUtility.ToJson(new GotMessage { message = online.GetEchoString("100000000000003") })
+                    , JsonUtility.ToJson(new GotMessage { message = online.GetEchoString("100000000000004") })
+                    , JsonUtility.ToJson(new GotMessage { message = online.GetEchoString("100000000000005") })
                 });
         }
     }
@@ -304,6 +304,7 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
 
     [Tooltip("for debug only, [Right Click => test online]\nto start testing simulate online people")]
     public bool IsTestingOnline;
+    Coroutine simulation;
 
     [System.Serializable]
     public class TestOnline {

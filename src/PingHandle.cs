@@ -28,7 +28,7 @@ public class PingHandle : MonoBehaviour
         while (PF_User.info == null)
             yield return null;
 
-        if (PF_User.info.TitleData.ContainsKey("max_ping"))
+        if (PF_User.info.TitleData != null && PF_User.info.TitleData.ContainsKey("max_ping"))
         {
             maxPing = int.Parse(PF_User.info.TitleData["max_ping"]);
         }

@@ -52,12 +52,15 @@ public class RefreshData : Photon.PunBehaviour {
 			++progress_count;
 		});
 
-		while (progress_count < 3) {
+		// An answer that finds no user info (logged out) is not counted, so the wait also ends
+		// when the info is gone.
+		while (progress_count < 3 && PF_User.info != null) {
 			yield return null;
 		}
 
 		LobbyUI lobby = GetComponent<LobbyUI> ();
-		lobby.ShowPlayerStat ();
+		if (PF_User.info != null)
+			lobby.ShowPlayerStat ();
 
 		is_downloading = false;
 	}

@@ -69,6 +69,14 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 		p.WaitText("Player/Name: Ben");
 		Assert.Empty(p.Touch("texts Register/"));
 		Assert.Equal("Lobby/Canvas/Player/Money: 10,000.00", p.WaitText("Player/Money"));
+
+		// The account made, then the network lost before NewAccount: the error is shown (its OK tries again).
+		Load();
+		Server.Unreachable(() =>
+		{
+			MainPlayfab.Singleton.Callback_RegisterAccount(new RegisterPlayFabUserResult());
+			Until(() => ErrorScript.singleton != null);
+		});
 	}
 
 	[Fact]
@@ -84,6 +92,12 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 		p.WaitText("Player/Name: Cat");
 		Assert.Equal("Lobby/Canvas/Player/Rank: 1", p.WaitText("Player/Rank"));
 		p.WaitText("Ping: PING");
+
+		// A PIN shorter than four, logged in with: the server's refusal is shown.
+		Load();
+		MainPlayfab.Singleton.login.Password.text = "12";
+		MainPlayfab.Singleton.Login();
+		Until(() => ErrorScript.singleton != null);
 	}
 
 	[Fact]
@@ -132,6 +146,14 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 		p.Touch("click Test1");
 		p.WaitText("Player/Name: Alice");
 		Assert.Equal("Lobby/Canvas/Player/Rank: 1", p.WaitText("Player/Rank"));
+
+		// Typed in, more than 8 s after the start, for an account with no display name yet: shown by its login name.
+		OlderTableTests.Accounts("1402");
+		using var late = new Player("_MainMenu", "1403", "Eve");
+		late.Touch("wait 8.5");
+		foreach (string t in new[] { "TestID 1402", "TestPassword 12341234" }) late.Touch("type " + t);
+		late.Touch("click TestLogin");
+		late.WaitText("Player/Name: 1402");
 	}
 
 	[Fact]
@@ -164,6 +186,10 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 			Assert.Equal(GameVersion.Version.Lower, GameVersion.Singleton.state);
 			ErrorScript.singleton.button.OnPointerClick(new PointerEventData());
 			Assert.Equal("https://example.com/pokdeng", Application.lastOpenedURL);
+			PF_User.info.TitleData["version"] = "1.9";
+			Application.version = "1.10";
+			GameVersion.Singleton.DoOnLogin();
+			Assert.Equal(GameVersion.Version.Higher, GameVersion.Singleton.state);
 		}
 		finally { Application.version = version; }
 	}
@@ -199,14 +225,21 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 	public void L9_Refresh_shows_the_stats_the_server_holds_now()
 	{
 		using var p = Register("1901", "Ivy");
-		string id = null;
-		PlayFabClientAPI.LoginWithPlayFab(new LoginWithPlayFabRequest { Username = "1901", Password = "12341234" }, r => id = r.PlayFabId, e => { });
-		Until(() => id != null);
+		GetPlayerCombinedInfoResultPayload info = Server.LogIn("1901");
 		bool done = false;
-		PlayFabClientAPI.ExecuteCloudScript(new ExecuteCloudScriptRequest { FunctionName = "UpdatePlayTime", FunctionParameter = new { player_ids = new[] { id }, play_time = 90 } }, r => done = true, e => { });
+		PlayFabClientAPI.ExecuteCloudScript(new ExecuteCloudScriptRequest { FunctionName = "UpdatePlayTime", FunctionParameter = new { player_ids = new[] { info.AccountInfo.PlayFabId }, play_time = 90 } }, r => done = true, e => { });
 		Until(() => done);
 		p.Touch("click Refresh");
 		p.WaitText("PlayTime: 1 ชั่วโมง 30 นาที");
+
+		// A refresh while logged out ends with nothing shown, and the next one, logged in, shows the stats.
+		Load();
+		var refresh = Object.FindObjectOfType<RefreshData>();
+		refresh.Download();
+		Engine.RunFor(1);
+		PF_User.info = info;
+		refresh.Download();
+		Until(() => LobbyUI.Singleton.playTime.text.StartsWith("1 ชั่วโมง 30 นาที"));
 	}
 
 	[Fact]
@@ -232,10 +265,7 @@ public class LobbyAccountTests : IClassFixture<Server>, IDisposable
 	public void L20_Photon_connection_failure_logs_out_and_a_lost_connection_reloads_the_lobby()
 	{
 		Load();
-		string server = StandIn.Settings.Server;
-		StandIn.Settings.Server = "http://127.0.0.1:9";
-		try { PhotonNetwork.ConnectUsingSettings("pokdeng0.1"); Until(() => ErrorScript.singleton != null); }
-		finally { StandIn.Settings.Server = server; }
+		Server.Unreachable(() => { PhotonNetwork.ConnectUsingSettings("pokdeng0.1"); Until(() => ErrorScript.singleton != null); });
 		Assert.StartsWith("ไม่สามารถเชื่อมต่อกับเซิฟเวอร์", ErrorScript.singleton.tMessage.text);
 		ErrorScript.singleton.button.OnPointerClick(new PointerEventData());
 		Assert.True(Visible("Facebook"));

@@ -89,7 +89,11 @@ public class LobbyRoomsTests : IClassFixture<Server>
 	public void L10_a_room_is_created_with_the_chosen_settings_unless_money_is_short()
 	{
 		using Player a = SignUp(new[] { "3101", "Maker10" })[0];
+		// Opened again while it still fades out: the form stays.
 		a.Touch("click OpenCreateRoom");
+		a.Touch("click CancelCreateRoom");
+		a.Touch("click OpenCreateRoom");
+		a.Touch("wait 0.5");
 		a.Touch("type RoomPassword 12");
 		Assert.Empty(a.Touch("texts RoomPassword/"));
 		CreateRoom(a, "Alpha", "1234", "Tier2");
@@ -112,6 +116,16 @@ public class LobbyRoomsTests : IClassFixture<Server>
 			Assert.InRange(room.number, 1000, 9999);
 		}
 		finally { Disconnect(); }
+
+		// Bet toggles made from bet amounts (their labels): each picks the tier at its place.
+		InLobby(() =>
+		{
+			CreateRoomUI create = MainPlayfab.Singleton.createRoom;
+			create.refer.Bets = new[] { 50, 100, 500, 500 };
+			create.GetComponent<CanvasGroupFunction>().ShowTranslate(true);
+			Click(create.refer.betTemp[1].GetComponent<Toggle>());
+			Assert.Equal((20, 100), (create.info.betMin, create.info.betMax));
+		});
 	}
 
 	[Fact]
@@ -166,6 +180,24 @@ public class LobbyRoomsTests : IClassFixture<Server>
 		a.Touch("click DeleteAllMail");
 		Gone(a, "texts", "Gift: ");
 		Gone(a, "texts", "MailCount");
+
+		// The inbox in this process, its deletes lost on the way: the gift stays and the list stays usable.
+		Gift("3121", "1234", new JObject { ["mail1"] = "3129_100" });
+		PF_User.info = Server.LogIn("3121");
+		InLobby(() =>
+		{
+			var inbox = Object.FindObjectOfType<InboxUI>();
+			Assert.True(Engine.RunUntil(() => inbox.deleteAllButton.interactable, 10));
+			Server.Unreachable(() =>
+			{
+				Click(inbox.root.GetComponentInChildren<InboxPrefabItem>().deleteButton);
+				Assert.True(Engine.RunUntil(() => inbox.canvas.interactable, 5));
+				Click(inbox.deleteAllButton);
+				Assert.True(Engine.RunUntil(() => inbox.canvas.interactable, 5));
+			});
+			Assert.Single(inbox.root.GetComponentsInChildren<InboxPrefabItem>());
+		});
+		PF_User.info = null;
 	}
 
 	[Fact]
@@ -218,6 +250,16 @@ public class LobbyRoomsTests : IClassFixture<Server>
 			Assert.Single(a.Touch("buttons"), l => l.Contains("FriendButton"));
 		}
 		Gone(a, "buttons", "FriendButton", 50);
+
+		// The editor's "test online" simulation, logged in: its fake status pings list their ids as online.
+		PF_User.info = new GetPlayerCombinedInfoResultPayload { AccountInfo = new UserAccountInfo { Username = "3151" } };
+		InLobby(() =>
+		{
+			var chat = Object.FindObjectOfType<MyChatUI>();
+			chat.SendMessage("SimulateGetMessages");
+			Assert.True(Engine.RunUntil(() => chat.online.logs != null && chat.online.logs.ContainsKey("100000000000005"), 5));
+		});
+		PF_User.info = null;
 	}
 
 	[Fact]
@@ -275,23 +317,33 @@ public class LobbyRoomsTests : IClassFixture<Server>
 		using (Player a = SignUp(new[] { "3191", "Pinger19" })[0])
 			Assert.InRange(int.Parse(a.WaitText("Ping: PING ").Split("PING ")[1]), 0, 400);
 
+		PingHandle NewPing()
+		{
+			var go = new GameObject("ping");
+			var handle = go.AddComponent<PingHandle>();
+			handle.text = go.AddComponent<Text>();
+			handle.colors = new[] { Color.green, Color.yellow, Color.red };
+			return handle;
+		}
+		// A login that asked for no title data (the Photon quick test's) still shows the ping.
+		PF_User.info = new GetPlayerCombinedInfoResultPayload();
+		PingHandle plain = NewPing();
+		Engine.Step();
 		// max_ping from the title data: below any round trip, so the time limit runs out and Photon is left.
 		PF_User.info = new GetPlayerCombinedInfoResultPayload { TitleData = new Dictionary<string, string> { { "max_ping", "-1" } } };
-		var go = new GameObject("ping");
-		var ping = go.AddComponent<PingHandle>();
-		ping.text = go.AddComponent<Text>();
-		ping.colors = new[] { Color.green, Color.yellow, Color.red };
+		PingHandle ping = NewPing();
 		try
 		{
 			Connect();
-			Assert.True(Engine.RunUntil(() => ping.text.text.StartsWith("PING "), 5));
+			Assert.True(Engine.RunUntil(() => ping.text.text.StartsWith("PING ") && plain.text.text.StartsWith("PING "), 5));
 			Assert.Equal(Color.green, ping.text.color);
 			Assert.True(Engine.RunUntil(() => !PhotonNetwork.connected, 15));
 		}
 		finally
 		{
 			Disconnect();
-			Object.Destroy(go);
+			Object.Destroy(ping.gameObject);
+			Object.Destroy(plain.gameObject);
 			PF_User.info = null;
 		}
 	}
@@ -300,11 +352,9 @@ public class LobbyRoomsTests : IClassFixture<Server>
 	public void L21_the_mute_toggles_mute_music_and_effects_and_the_sound_panel_opens()
 	{
 		PF_User.info = null;
-		Host.Stage.RegisterAll();
-		SceneManager.LoadScene("_MainMenu", LoadSceneMode.Additive);
-		Assert.True(Engine.RunUntil(() => AudioManager.Singleton != null && AudioManager.Singleton.newDict != null, 10));
-		try
+		InLobby(() =>
 		{
+			Assert.True(Engine.RunUntil(() => AudioManager.Singleton != null && AudioManager.Singleton.newDict != null, 10));
 			var bgm = BGMScript.Singleton;
 			Assert.Equal("Lobby", bgm.mixer.currentSnapshot.name);
 			var settings = Object.FindObjectOfType<AudioLobby>();
@@ -327,7 +377,21 @@ public class LobbyRoomsTests : IClassFixture<Server>
 			AudioManager.Play("welcome", Vector3.zero);
 			Assert.Equal(before + 1, Object.FindObjectsOfType<AudioSource>().Length);
 			Click(audio.toggleFX);
-		}
+		});
+	}
+
+	static void Click(Selectable widget)
+	{
+		((IPointerClickHandler)widget).OnPointerClick(new PointerEventData());
+	}
+
+	// The lobby scene in this process, for what no Host touch reaches; unloaded after.
+	static void InLobby(Action run)
+	{
+		Host.Stage.RegisterAll();
+		SceneManager.LoadScene("_MainMenu", LoadSceneMode.Additive);
+		Engine.Step();
+		try { run(); }
 		finally
 		{
 			SceneManager.UnloadSceneAsync("_MainMenu");
@@ -335,11 +399,6 @@ public class LobbyRoomsTests : IClassFixture<Server>
 			Object.Destroy(BGMScript.Singleton.gameObject);
 			Engine.Step();
 		}
-	}
-
-	static void Click(Selectable widget)
-	{
-		((IPointerClickHandler)widget).OnPointerClick(new PointerEventData());
 	}
 
 	// ---- rules

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using PlayFab;
+using PlayFab.ClientModels;
 using Xunit;
 
 // The engine stand-in is one player loop per process: tests run one at a time.
@@ -33,6 +35,26 @@ public class Server : IDisposable
 	{
 		Reset();
 		node.Kill();
+	}
+
+	/// <summary>Runs with the server out of this process's reach (a closed port), as when the network is lost.</summary>
+	public static void Unreachable(Action run)
+	{
+		string server = StandIn.Settings.Server;
+		StandIn.Settings.Server = "http://127.0.0.1:9";
+		try { run(); }
+		finally { StandIn.Settings.Server = server; }
+	}
+
+	/// <summary>Logs this process in as a player registered with PIN 1234; returns the account info and currency.</summary>
+	public static GetPlayerCombinedInfoResultPayload LogIn(string user)
+	{
+		GetPlayerCombinedInfoResultPayload info = null;
+		var parameters = new GetPlayerCombinedInfoRequestParams { GetUserAccountInfo = true, GetUserVirtualCurrency = true };
+		PlayFabClientAPI.LoginWithPlayFab(new LoginWithPlayFabRequest { Username = user, Password = "12341234", InfoRequestParameters = parameters },
+			r => info = r.InfoResultPayload, e => { });
+		Assert.True(UnityEngine.Engine.RunUntil(() => info != null, 10));
+		return info;
 	}
 
 	// What a test class ran in this process ends with it: every scene's objects (their sockets close with them),
