@@ -23,8 +23,8 @@ public class GameStateManager : MonoBehaviour {
     }
 
 	public void FixedUpdate() {
-		// current must always name a registered state once dict exists, or this lookup throws.
-		if (dict != null) 
+		// A current that names no registered state runs no update.
+		if (dict != null && dict.ContainsKey(current)) 
 			dict[current].OnUpdate();
 	}
 

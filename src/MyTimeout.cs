@@ -49,8 +49,8 @@ public class MyTimeout
     {
         if (Stop)
             return;
-        // Moves the start time toward now by one frame's time, winding back elapsed time at the
-        // same rate it accrued.
-        _start_time = Mathf.MoveTowards(_start_time, Time.time, Time.deltaTime);
+        // Moves the start time toward now by two frames' time: one keeps pace with the clock, the
+        // other winds back elapsed time at the same rate it accrued.
+        _start_time = Mathf.MoveTowards(_start_time, Time.time, Time.deltaTime * 2);
     }
 }

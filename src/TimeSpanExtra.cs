@@ -5,13 +5,13 @@ public static class TimeSpanExtra {
 	public static string ToJSDurationString(this TimeSpan ts) {
 		return string.Format(
 			"PT{0}H{1}M{2}S", 
-			ts.Hours,
+			(int)ts.TotalHours,
 			ts.Minutes, 
 			ts.Seconds);
 	}
 
 	public static float ToMyFormatString(this TimeSpan ts) {
-		return ts.Hours * 60 + ts.Minutes + ts.Seconds / 60.0f;
+		return (int)ts.TotalHours * 60 + ts.Minutes + ts.Seconds / 60.0f;
 	}
 
 	public static TimeSpan ToTimeSpan(this float minutes) {

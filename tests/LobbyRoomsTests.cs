@@ -294,6 +294,13 @@ public class LobbyRoomsTests : IClassFixture<Server>
 			Object.Destroy(go);
 			PF_User.info = null;
 		}
+
+		// Time past max_ping drains back while the ping is low, as fast as it came: 1 s up, then 0.5 s down.
+		var high = new MyTimeout();
+		high.Reset(10, () => { });
+		Engine.Step(1f);
+		for (int i = 0; i < 25; i++) { Engine.Step(0.02f); high.ReverseUpdate(); }
+		Assert.InRange(high.GetFillTime, 0.04f, 0.06f);
 	}
 
 	[Fact]

@@ -293,6 +293,33 @@ public class TableTests : IClassFixture<Server>
 		finally { Quit(both); }
 	}
 
+	// T3, T13 in this process: a deal call that can't reach the server ends its job (the deal then falls back to
+	// WhoPok); a state manager on a state it doesn't hold skips the update; the history past MaxHistory drops the
+	// oldest round, not the newest.
+	[Fact]
+	public void A_failed_deal_ends_an_unknown_state_is_skipped_and_the_history_keeps_the_newest_rounds()
+	{
+		string server = StandIn.Settings.Server;
+		var job = new Pokdeng.deal_job();
+		StandIn.Settings.Server = "http://127.0.0.1:1";
+		job.Start("DealCardOne", new Pokdeng.dealcardone_input());
+		bool ended = UnityEngine.Engine.RunUntil(() => job.IsDone, 10);
+		StandIn.Settings.Server = server;
+		Assert.True(ended);
+
+		var go = new UnityEngine.GameObject("MainGame");
+		go.SetActive(false);
+		go.AddComponent<MyGameState>().Name = "Idle";
+		go.AddComponent<GameStateManager>().Start();
+		go.GetComponent<GameStateManager>().FixedUpdate();
+		Pokdeng.PokdengMain.Singleton = go.AddComponent<Pokdeng.PokdengMain>();
+		Pokdeng.PokdengMain.Singleton.MaxHistory = 2;
+		foreach (string id in new[] { "g1", "g2", "g3", "g4" }) new Pokdeng.SS_CloseGame().AddHistory("{\"game_id\":\"" + id + "\",\"player\":[]}");
+		Assert.Equal(new[] { "g3", "g4" }, Pokdeng.PokdengMain.Singleton.result.Keys);
+		Pokdeng.PokdengMain.Singleton = null;
+		UnityEngine.Object.DestroyImmediate(go);
+	}
+
 	// The player's PlayFab id, as the table logged it for the player's own hand (PokdengHand.GetCurrentHandValue).
 	static string PlayFabId(Player p)
 	{
@@ -383,9 +410,9 @@ public class TableTests : IClassFixture<Server>
 		return Report(dealer, round);
 	}
 
-	// T8, T10: the player's autoplay (draw on 6 or less, play on when disconnected) decides the third card; then the
-	// player's device drops during a round: the hand is marked, the bot plays it, it stays after the round, and the
-	// player signs in again, rejoins the room and takes the hand back.
+	// T8, T10, T5: the player's autoplay (draw on 6 or less, play on when disconnected) decides the third card; then
+	// the player's device drops during a round: the hand is marked, the bot plays it, it stays after the round, and the
+	// player signs in again, rejoins the room and takes the hand back; a drop while peeling a third card holds no one up.
 	[Fact]
 	public void Autoplay_decides_plays_on_for_a_dropped_player_who_comes_back()
 	{
@@ -441,6 +468,24 @@ public class TableTests : IClassFixture<Server>
 				Assert.True(DateTime.UtcNow < end, "the hand stayed marked");
 				dealer.Touch("wait 0.3");
 			}
+
+			// Dropped again while peeling a drawn third card: the dealer's table takes the hand as viewed at once,
+			// not at the view's time-out (17 s).
+			seen = Log(back).Count;
+			end = DateTime.UtcNow.AddSeconds(240);
+			while (!Log(back).Skip(seen).Any(l => l.Contains(" get: ")) || !Log(back).Skip(seen).Any(l => l.Contains("to: ViewCallCard")))
+			{
+				Assert.True(DateTime.UtcNow < end, "no third card drawn");
+				if (Log(back).Skip(seen).Any(l => l.Contains("to: NextGame"))) seen = Log(back).Count;
+				Answer(back, w => true);
+				Answer(dealer, w => false);
+				back.Touch("wait 0.2");
+			}
+			int viewed = Logged(dealer, "from: ViewCallCard");
+			var dropped = DateTime.UtcNow;
+			Device(back).Kill();
+			WaitLog(dealer, "from: ViewCallCard", 30, viewed);
+			Assert.True(DateTime.UtcNow - dropped < TimeSpan.FromSeconds(8));
 		}
 		finally { Quit(both); if (back != null) Quit(back); }
 	}

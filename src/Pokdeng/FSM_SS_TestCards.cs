@@ -19,6 +19,7 @@ namespace Pokdeng
 
         protected MyTimeout timeout;
         protected Coroutine c_call_result;
+        protected int _loop;
 
         protected float _curve;
         #endregion
@@ -90,7 +91,7 @@ namespace Pokdeng
                 // dealer's cards stay hidden before the dealer draws.
                 bool ignore_dealer_data = to_state == PokdengMain.State.CallCard;
                 List<S_Result.ResultEntry> reports = new List<S_Result.ResultEntry>();
-                int count = 0;
+                int count = 0, loop = ++_loop;
                 foreach (string item in list)
                 {
                     bool is_done = false;
@@ -104,16 +105,16 @@ namespace Pokdeng
                         },
                         (ExecuteCloudScriptResult r) => {
                             is_done = true;
-                            count++;
+                            if (r.FunctionResult != null) count++;
                             Debug.Log(count + " result: " + r.FunctionResult);
                             if (r.FunctionResult != null)
                             {
                                 S_Result.GetResult get_result = JsonUtility.FromJson<S_Result.GetResult>(r.FunctionResult.ToString());
                                 reports.AddRange(get_result.result);
-                                // Packing starts only when every request has returned a non-null
-                                // result; a failed or empty reply leaves count short, and the
-                                // timeout retry starts over.
-                                if (count == list.Count)
+                                // Packing starts only when every request of the latest loop has
+                                // returned a non-null result; a failed or empty reply leaves count
+                                // short, and the timeout retry starts over.
+                                if (count == list.Count && loop == _loop)
                                 {
                                     PackNewResult(reports, ignore_dealer_data, to_state);
                                 }

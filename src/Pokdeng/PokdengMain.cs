@@ -391,7 +391,7 @@ namespace Pokdeng
 
         private void FixedUpdate()
         {
-            if (varSync == null && !IsReadyToPlay) return;
+            if (varSync == null || !IsReadyToPlay) return;
             if (IsPause) return;
 
             switch (gameState)

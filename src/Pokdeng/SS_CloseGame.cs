@@ -236,7 +236,8 @@ namespace Pokdeng
 				PokdengMain.Singleton.result.Add(report.game_id,aGame);
 
 			// Drops the first key found while enumerating until the count fits MaxHistory; the
-			// enumeration stops after each single remove.
+			// enumeration stops after each single remove, and the copy keeps the rest in the order
+			// they were added, so the next game goes last instead of into the freed slot.
 			while(PokdengMain.Singleton.result.Count > PokdengMain.Singleton.MaxHistory)
 			{
 				foreach(KeyValuePair<string, PokdengMain.AGameResult> item in PokdengMain.Singleton.result)
@@ -244,6 +245,7 @@ namespace Pokdeng
 					PokdengMain.Singleton.result.Remove(item.Key);
 					break;
 				}
+				PokdengMain.Singleton.result = new Dictionary<string, PokdengMain.AGameResult>(PokdengMain.Singleton.result);
 			}
 		}
 

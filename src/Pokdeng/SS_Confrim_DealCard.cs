@@ -52,11 +52,11 @@ namespace Pokdeng
                 int count = 0;
                 for (int i = 0; i < PokdengMain.Hands.Count; i++)
                 {
-                    if (PokdengMain.Hands[i].state == PokdengHand.State.Recieve2Card) count++;
+                    if (PokdengMain.Hands[i].state == PokdengHand.State.Recieve2Card || !PokdengMain.Hands[i].IsPlaying) count++;
                 }
 
-                // Every hand in Hands must reach Recieve2Card, including ones not playing, or the
-                // state never advances.
+                // Every playing hand in Hands must reach Recieve2Card; hands not playing this round
+                // count as done.
                 if (count == PokdengMain.Hands.Count) PokdengMain.Singleton.gameState = PokdengMain.State.EndDealCard;
             }
 

@@ -122,8 +122,8 @@ namespace Pokdeng
 
             for (int i = 0; i < hands.Count; i++)
             {
-                // A negative hand index has no zoom slot, so that hand is not moved.
-                if (hands[i].hand < 0) continue;
+                // A hand without a positive number has no zoom slot, so that hand is not moved.
+                if (hands[i].hand <= 0) continue;
 
                 iTween.Stop(hands[i].refer.cardGroup.gameObject, true);
                 hands[i].refer.SetCardToDefaultPosition(3);

@@ -113,13 +113,14 @@ namespace Pokdeng
 
 
         /// <summary>
-        /// Disconnected hands go straight to ReadyToResult here, skipping the peel.
+        /// Disconnected hands still viewing their third card go straight to ReadyToResult here,
+        /// skipping the peel.
         /// </summary>
         protected override void ForceDCHandtoDoneViewing()
         {
             var my_viewing = PokdengMain.Hands.FindAll(h =>
                 h.photonView.isMine
-                && h.state != PokdengHand.State.ViewingCard
+                && h.state == PokdengHand.State.ViewingCard
                 && h.IsDisconnected
                 && !h.IsDealerHand
             );

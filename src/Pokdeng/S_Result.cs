@@ -64,6 +64,10 @@ namespace Pokdeng
 				} );
 			}
 
+			// is_initial is set before the buttons and any automatic click, so an answer given
+			// during this call leaves the timer disarmed.
+			is_initial = true;
+
 			// Only the dealer's client gets the yes/no buttons; every other client just shows the
 			// waiting text.
 			if ( PokdengHand.IsDealer )
@@ -120,9 +124,6 @@ namespace Pokdeng
 			// clock.
 			start_time = PhotonNetwork.time;
 			end_time = start_time + GetWaitTime_Ask3Cards;
-			// is_initial is set only after the buttons and any automatic click, so an answer given
-			// during this call is followed by a fresh timer being armed.
-			is_initial = true;
 		}
 
 		public void WaitForAskTest3Card()
@@ -464,7 +465,8 @@ namespace Pokdeng
 
 						PlayFabClientAPI.ExecuteCloudScript( r, ( rr ) =>
 						{
-							// A null FunctionResult throws here, so money stays unchanged.
+							// A null FunctionResult leaves the money unchanged.
+							if ( rr.FunctionResult == null ) return;
 							S_Result.GetCurrentMoneyResult result = JsonUtility.FromJson<S_Result.GetCurrentMoneyResult>( rr.FunctionResult.ToString() );
 							dealer.money = result.GetMoney;
 						}, e =>
@@ -488,6 +490,7 @@ namespace Pokdeng
 
 						PlayFabClientAPI.ExecuteCloudScript( r, ( rr ) =>
 						{
+							if ( rr.FunctionResult == null ) return;
 							S_Result.GetCurrentMoneyResult result = JsonUtility.FromJson<S_Result.GetCurrentMoneyResult>( rr.FunctionResult.ToString() );
 							client.money = result.GetMoney;
 						}, e =>

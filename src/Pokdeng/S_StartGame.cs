@@ -400,7 +400,7 @@ namespace Pokdeng {
         void CheckRequestChangeDealer() {
             if (_flag_send) return;
             if (PokdengMain.Singleton.DealerQueue != -1 && PokdengMain.Singleton.WannaQuitDealer) {
-                if (PokdengPlayerScript.LocalPlayer.photonView.viewID == PokdengMain.Singleton.DealerQueue) {
+                if (PokdengPlayerScript.LocalPlayer != null && PokdengPlayerScript.LocalPlayer.photonView.viewID == PokdengMain.Singleton.DealerQueue) {
                     // quit dealer
                     if (c_change_owner != null)
                         PokdengMain.Singleton.StopCoroutine(c_change_owner);

@@ -70,6 +70,9 @@ namespace Pokdeng
                 jobs.Add(j);
 
                 while (!j.IsDone) yield return null;
+                // A job with no result (a failed call or an empty reply) ends the run, which leaves the
+                // deal to the WhoPok fallback.
+                if (j.result == null) { waitingForRes = false; yield break; }
             }
 
             int count = 0;
@@ -200,12 +203,11 @@ namespace Pokdeng
         }
 
         /// <summary>
-        /// Any failure sends the same request again with no delay or limit, so the job finishes
-        /// only when a call succeeds.
+        /// A failure finishes the job with no result.
         /// </summary>
         public void OnFailed(PlayFab.PlayFabError error)
         {
-            Start(_func, _para);
+            IsDone = true;
         }
     }
 
