@@ -31,6 +31,7 @@ public class AdminPlayfab : MonoBehaviour {
 			next.ShowTranslate(true);
 			GetComponent<FirebaseMonitor>().OnLogin();
 		}, (PlayFabError error) => {
+			Debug.LogError (error.ToString());
 		}, null);
 	}
 

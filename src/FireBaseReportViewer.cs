@@ -183,7 +183,7 @@ public class FireBaseReportViewer : MonoBehaviour
 
         // Top bar====
         filter = GUI.TextField(new Rect(0, 0, Screen.width - 100, 20), filter);
-        // Recomputes only when the text changes, not every frame.
+        // Recomputes only when the text changes or after Back, not every frame.
         if(filter != _prev_filter)
         {
             filtered_list = new List<MyDebug.Entry>();
@@ -203,6 +203,7 @@ public class FireBaseReportViewer : MonoBehaviour
         if(GUI.Button(new Rect(Screen.width - 100, 0, 100, 20), "Back"))
         {
             ViewList.Clear();
+            _prev_filter = null;
         }
 
         //=====Tool

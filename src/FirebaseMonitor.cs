@@ -39,9 +39,9 @@ public class FirebaseMonitor : MonoBehaviour {
         // Only replies for the "results" child are handled; other keys are ignored and leave the
         // loading indicator on.
         if (sender.Key == "results") {
-            // Old buttons are destroyed before rebuilding, but reports is not cleared, so each
-            // reload appends every result to it again.
+            // Old buttons and reports are dropped before rebuilding.
             CleanList();
+            reports.Clear();
 
             // The top level is a map of result key to result object; a null or non-object snapshot
             // builds no buttons but still hides the loading indicator.

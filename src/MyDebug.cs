@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -77,9 +78,9 @@ public class MyDebug : MonoBehaviour
     //--------------------------
     void Start()
     {
-        // Any instance that starts while a singleton is already assigned destroys its own
+        // Any instance that starts while another one is the singleton destroys its own
         // GameObject, so one debugger survives scene loads.
-        if (_singleton != null)
+        if (_singleton != null && _singleton != this)
         {
             Destroy(gameObject);
             return;
@@ -124,7 +125,7 @@ public class MyDebug : MonoBehaviour
         list.Add(new_entry);
         if (IsErrorLog(new_entry))
         {
-            CaptureImage(new_entry, CompressErrorImage);
+            StartCoroutine(CaptureImage(new_entry, CompressErrorImage));
             if (UploadErrorToFirebase)
             {
                 firebase.OnGetNewError(new_entry);
@@ -178,7 +179,7 @@ public class MyDebug : MonoBehaviour
             log = LogType.Assert
         };
         json.reports.Add(new_entry);
-        CaptureImage(new_entry, false);
+        StartCoroutine(CaptureImage(new_entry, false));
         firebase.OnGetNewReport(new_entry);
     }
 
@@ -187,12 +188,14 @@ public class MyDebug : MonoBehaviour
         return entry.log == LogType.Assert || entry.log == LogType.Error || entry.log == LogType.Exception;
     }
 
-    public void CaptureImage(Entry entry, bool compress_image)
+    public IEnumerator CaptureImage(Entry entry, bool compress_image)
     {
+        // The screen is read once the frame is drawn.
+        yield return new WaitForEndOfFrame();
         // While the cooldown runs the entry keeps a null image.
         if (PreventCaptureSpamError && Time.time < _delay_capture_image)
         {
-            return;
+            yield break;
         }
         if (CaptureErrorScreenShot)
         {
@@ -218,7 +221,7 @@ public class MyDebug : MonoBehaviour
     public void WriteFile()
     {
         // With no log entries nothing is written, even when reports exist.
-        if (singleton.list.Count <= 0)
+        if (list.Count <= 0)
         {
             return;
         }
@@ -228,14 +231,14 @@ public class MyDebug : MonoBehaviour
             // The texture field is private and not serialized, so base64 is the only way image
             // data reaches the JSON. Only log entries are encoded here; reports are serialized
             // with whatever base64 they already hold.
-            for (int i = 0; i < singleton.list.Count; i++)
+            for (int i = 0; i < list.Count; i++)
             {
-                singleton.list[i].TryToGetBase64String();
+                list[i].TryToGetBase64String();
             }
         }
         else
         {
-            for (int i = 0; i < singleton.list.Count; i++)
+            for (int i = 0; i < list.Count; i++)
             {
                 lines.Add(list[i].log.ToString());
                 lines.Add(list[i].message);
@@ -263,8 +266,8 @@ public class MyDebug : MonoBehaviour
         }
         // Clearing the list and the counter makes MaxImageCount a per-dump limit. Reports are
         // kept.
-        singleton.list.Clear();
-        singleton._cur_image_count = 0;
+        list.Clear();
+        _cur_image_count = 0;
         Debug.Log("wrote file: " + (directoryName + fileName));
     }
 
@@ -455,7 +458,7 @@ public class MyDebug : MonoBehaviour
         public bool IsShow;
         public bool EasyMenu;
 
-        float _start_time;
+        float _start_time = float.MaxValue;
         Vector2 _scroll_view;
 
         public void Update()
@@ -466,6 +469,7 @@ public class MyDebug : MonoBehaviour
             }
             if (Input.GetMouseButtonDown(0))
             {
+                _start_time = float.MaxValue;
                 float r = Screen.width * 0.05f;
                 if (Input.mousePosition.x < r)
                 {

@@ -61,6 +61,7 @@ public class PhotonTest : Photon.PunBehaviour {
 			loginUI.SetActive(false);
 
 		}, (PlayFabError error) => {
+			Debug.LogError (error.ToString());
 		});
 	}
 

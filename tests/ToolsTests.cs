@@ -47,6 +47,7 @@ public class ToolsTests : IClassFixture<Server>
 		Engine.Step(0.02f);
 		Engine.Step(0.02f);
 		Assert.Contains("Box: D1 broken " + StandIn.Settings.Profile, GUI.Shown);
+		Assert.DoesNotContain(GUI.Shown, l => l.Contains("ReadPixels"));	// its screenshot is read once the frame is drawn
 		Assert.Contains("Button: D1 broken " + StandIn.Settings.Profile, Press("debug"));
 
 		// The console: dump the log to a file, delete the dumps, a screenshot report (a second after the error's
@@ -73,6 +74,34 @@ public class ToolsTests : IClassFixture<Server>
 		var dump = FireBaseReportViewer.MyDumpLog.ToDumpLog((Dictionary<string, object>)dumps.Values.Last(), dumps.Keys.Last());
 		Assert.Contains(dump.obj.logs, e => e.message == "D1 after the dump");
 		Assert.Contains(dump.obj.reports, e => e.message == "report");
+
+		// A console that MyDebug.singleton makes keeps itself; a second one (a scene's, text or JSON) goes without
+		// writing or clearing the first one's log.
+		foreach (var old in Object.FindObjectsOfType<MyDebug>()) Object.Destroy(old.gameObject);
+		Engine.Step(0.02f);
+		MyDebug made = MyDebug.singleton;
+		Engine.Step(0.02f);
+		Debug.Log("D1 kept");
+		foreach (bool json in new[] { false, true })
+		{
+			Object.Instantiate(Resources.Load<MyDebug>("Debugger")).WriteJsonFormat = json;
+			Engine.Step(0.02f);
+		}
+		Assert.Contains(made.list, e => e.message == "D1 kept");
+		Assert.DoesNotContain(made.list, e => e.log == LogType.Exception);
+
+		// The hidden gesture: a release in the bottom-right corner opens the console only 5 s after a press in the
+		// bottom-left one.
+		made.ui.UsingHiddenGesture = true;
+		Action<float, bool> touch = (x, down) => { Input.SetPointer(new Vector3(x, 1), down); Engine.Step(0.02f); };
+		Engine.Step(5f);
+		touch(Screen.width - 1, true);
+		touch(Screen.width - 1, false);
+		Assert.False(made.ui.IsShow);
+		touch(1, true);
+		Engine.Step(5f);
+		touch(Screen.width - 1, false);
+		Assert.True(made.ui.IsShow);
 	}
 
 	[Fact]
@@ -116,6 +145,11 @@ public class ToolsTests : IClassFixture<Server>
 		p.Touch("press " + dump);
 		p.Touch("wait 0.1");
 		Assert.Contains("Button: D3 dumped", p.Touch("gui"));
+		// Back, then the local file (the entries left after the delete): the list shows them, not the dump's.
+		p.Touch("press Back");
+		p.Touch("press Load Local File");
+		p.Touch("wait 0.1");
+		Assert.Contains("Button: D3 second", p.Touch("gui"));
 	}
 
 	[Fact]
@@ -142,6 +176,8 @@ public class ToolsTests : IClassFixture<Server>
 		var monitor = admin.GetComponent<FirebaseMonitor>();
 		Assert.True(Engine.RunUntil(() => monitor.buttons.Count > 0, 10));
 		Assert.False(admin.my.gameObject.activeSelf);
+		monitor.OnLogin();	// the results fetched again: each one listed once
+		Assert.True(Engine.RunUntil(() => !monitor.loading.gameObject.activeSelf, 10));
 		ReportButton button = monitor.buttons.Single(b => b.name == group);
 		Assert.StartsWith(group + " ", button.title.text);
 		button.GetComponent<Button>().onClick.Invoke();

@@ -34,9 +34,10 @@ namespace UnityEngine
 		public void SetPixels(Color[] colors) { if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height"); colors.CopyTo(pixels, 0); }
 		public void Apply() { }
 
-		/// <summary>Reads the screen: nothing is drawn here, so the pixels read are blank.</summary>
+		/// <summary>Reads the screen: nothing is drawn here, so the pixels read are blank; as Unity, an error outside drawing.</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
+			if (!Engine.Drawing) Debug.LogError("ReadPixels was called to read pixels from system frame buffer, while not inside drawing frame.");
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)
 					if (destX + x < width && destY + y < height) pixels[(destY + y) * width + destX + x] = Color.clear;

@@ -21,6 +21,8 @@ namespace UnityEngine
 		static float fixedAccumulator;
 		internal static int deferAwake;
 		internal static int mainThread = Thread.CurrentThread.ManagedThreadId;
+		/// <summary>True while the frame is drawn: OnGUI and the end of the frame.</summary>
+		internal static bool Drawing;
 
 		/// <summary>Game seconds per real second.</summary>
 		public static float Speed = 1f;
@@ -112,9 +114,11 @@ namespace UnityEngine
 			foreach (var mb in Behaviours())
 				foreach (var c in mb.coroutines.ToList()) c.Advance();
 			foreach (var mb in Behaviours()) if (Runs(mb) && mb.started) Messages.Call(mb, "LateUpdate", null);
+			Drawing = true;
 			foreach (var mb in Behaviours()) if (Runs(mb) && mb.started) Messages.CallGUI(mb);
 			foreach (var mb in Behaviours())
 				foreach (var c in mb.coroutines.ToList()) c.EndOfFrame();
+			Drawing = false;
 			ProcessDestroys();
 		}
 
