@@ -776,17 +776,17 @@ public class DemoDeck : MonoBehaviour
                                 }
                             }
                             iBetLoad += iBetPlayer;
-                            // The target takes off both the stake and the payment. A balance of
-                            // 1,000,000 with bet 100,000 at multiplier 2 heads to 700,000.
-                            player.ps.pmp.AnimMoneyBetLoad(player.iMoney, player.iMoney - player.iMoneyBet - iBetPlayer, fTimeWaitDealyTime * iMultiMax,player, false, isDealerGet);
+                            // The payment already holds the stake. A balance of 1,000,000 with
+                            // bet 100,000 at multiplier 2 heads to 800,000.
+                            player.ps.pmp.AnimMoneyBetLoad(player.iMoney, player.iMoney - iBetPlayer, fTimeWaitDealyTime * iMultiMax,player, false, isDealerGet);
                         }
                     }
                 }
                 // The dealer's bet slot starts from its 0 stake, so it shows the total collected
                 // this round.
                 ppDealer.ps.pmp.AnimMoneyBetLoad(ppDealer.iMoneyBet, ppDealer.iMoneyBet + iBetLoad, fTimeWaitDealyTime * iMultiMax, ppDealer, true, isDealerGet);
-                // With iMultiMax 2 this waits 2 + 0.5 + (0.3 + 2) = 4.8 seconds.
-                TimeWaitSet(fTimeSubBetIn + fTimeSubBetWait + (fTimeWaitDealyTime + iMultiMax));
+                // With iMultiMax 2 this waits 2 + 0.5 + (0.3 * 2) = 3.1 seconds.
+                TimeWaitSet(fTimeSubBetIn + fTimeSubBetWait + (fTimeWaitDealyTime * iMultiMax));
                 iComeState = 3;
                 break;
             case 3:
@@ -860,7 +860,7 @@ public class DemoDeck : MonoBehaviour
                     }
                 }
                 ppDealer.ps.pmp.AnimMoneyBetLoad(ppDealer.iMoneyBet, ppDealer.iMoneyBet - iBetLoad, fTimeWaitDealyTime * iMultiMax, ppDealer, true, isDealerGet);
-                TimeWaitSet(fTimeSubBetIn + fTimeSubBetWait + (fTimeWaitDealyTime + iMultiMax));
+                TimeWaitSet(fTimeSubBetIn + fTimeSubBetWait + (fTimeWaitDealyTime * iMultiMax));
                 iComeState = 7;
                 break;
             case 7:
@@ -908,11 +908,11 @@ public class DemoDeck : MonoBehaviour
                     foreach (PrefabPlayer player in ppToEndList)
                     {
                         // Any result other than Lose gets its bet back to the main balance; losers
-                        // get nothing back.
+                        // get nothing back. The stake never left iMoney, so only the rest is added.
                         if (player.enWin != enumWinType.Lose)
                         {
                             player.ps.pmp.AnimBetToMain(fTimeSubBetOut);
-                            player.SetMoneyMain(player.iMoney + player.iMoneyBet);
+                            player.SetMoneyMain(player.iMoney + player.iMoneyBet - player.iMoneyStartBet);
                         }
                     }
 

@@ -21,7 +21,7 @@ public class PDPosMoney : MonoBehaviour {
 		// Sit and money offsets are scaled by the seat scale so chips start at the shown money
 		// label.
 		v2MainMoney = pd.rtfPos.anchoredPosition
-					+ ( pd.rtfSit.anchoredPosition + pd.ps.rtfMoney.anchoredPosition) * pd.rtfPos.lossyScale.x;
+					+ ( pd.rtfSit.anchoredPosition + pd.ps.rtfMoney.anchoredPosition) * pd.rtfPos.localScale.x;
 	}
 
 	public void AnimBet( float fTime)

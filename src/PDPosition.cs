@@ -38,16 +38,16 @@ public class PDPosition : MonoBehaviour
 
 	/// <summary>
 	/// Polls until the player view has a Facebook ID, then requests the 200x200 profile picture
-	/// once.
+	/// once for each player who sits here.
 	/// </summary>
 	void Update()
 	{
-		if (!isSetProfile)
+		if (!isSetProfile && psPlayer != null)
 		{
 			if (psPlayer.pv != null && psPlayer.pv.FacebookID != string.Empty && t2dFace == null)
 			{
-				// Set before the request so later frames never send it again, even when not logged
-				// in or the request returns no texture.
+				// Set before the request so later frames do not send it again for this player, even
+				// when not logged in or the request returns no texture.
 				isSetProfile = true;
 
 				if (FB.IsLoggedIn)
@@ -77,6 +77,10 @@ public class PDPosition : MonoBehaviour
 		SetState(EnumPlayType.Emply, EnumSeatType.None, EnumConType.Connected);
 		ps.SetName(string.Empty);
 		ps.SetMoneyMain(0);
+		// The next player to sit here gets their own picture; no picture is asked for meanwhile.
+		isSetProfile = false;
+		t2dFace = null;
+		psPlayer.pv = null;
 	}
 
 	/// <summary>

@@ -15,7 +15,9 @@ public class PhoCheckPlayer : Photon.PunBehaviour
 
 	void Start () 
 	{
-		ShowPlayer();
+		// Outside a room there is nothing to show yet; the join and create callbacks show it.
+		if (PhotonNetwork.inRoom)
+			ShowPlayer();
 	}
 
 	void Update () 

@@ -300,7 +300,8 @@ public class PhoPlayerSync : Photon.PunBehaviour
     public void UpdateLocalShowPlayerSeat()
     {
         string sValue = null;
-        LocalShowPlayerDict = CreateNewDict(allPlayerDict);
+        // Only the seated players: a guest (seat 0) has no seat to show.
+        LocalShowPlayerDict = CreateNewDict(allPlayerDict.Where(x => x.Value.position != 0).ToDictionary(x => x.Key, x => x.Value));
         if (LocalShowPlayerDict.ContainsKey(sLocalPlayerName))
         {
             byte localPos = LocalShowPlayerDict[sLocalPlayerName].position;
@@ -403,7 +404,10 @@ public class PhoPlayerSync : Photon.PunBehaviour
                 else
                 {
                     if (!ToolPhoState.InStateRange(stSync.enState, EnumState.None, EnumState.WaitForPlay) && allPlayerDict[sPlayerName].enConType == EnumConType.Disconnect)
+                    {
                         allPlayerDict[sPlayerName].enPlayType = EnumPlayType.Play;
+                        allPlayerDict[sPlayerName].enConType = EnumConType.Connected;
+                    }
                 }
             }
             UpdatePlayerList();

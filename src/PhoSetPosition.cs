@@ -66,7 +66,7 @@ public class PhoSetPosition : Photon.PunBehaviour
             {
                 if (!dictPlayer.ContainsKey(pPlayer.name))
                 {
-                    dictPlayer.Add(pPlayer.name, 0);
+                    dictPlayer.Add(pPlayer.name, -1);
                     PDPosition pdp;
                     if (pPlayer.name == (string)PhotonNetwork.room.customProperties["dl"])
                     {
@@ -80,13 +80,16 @@ public class PhoSetPosition : Photon.PunBehaviour
                     }
                     else
                     {
+                        // The first seat nobody holds, so the seats of players who left are used again.
+                        countPos = 0;
+                        while (dictPlayer.ContainsValue(countPos)) countPos++;
                         pdp = pdPositionList[countPos];
                         dictPlayer[pPlayer.name] = countPos;
-                        countPos++;
                     }
 
                     GameObject goTmp = (GameObject)Instantiate(goPFPlayer, Vector3.zero, Quaternion.identity);
                     goTmp.transform.parent = goParent.transform;
+                    goTmp.name = pPlayer.name;
                     PDPlayer pdplayer = goTmp.GetComponent<PDPlayer>();
                 }
             }
@@ -121,6 +124,9 @@ public class PhoSetPosition : Photon.PunBehaviour
     public override void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
     {
         Debug.Log("On Photon Player Disconnect");
+        // The leaver's seat is freed, so a player coming back under the same name is placed again.
+        if (dictPlayer.Remove(otherPlayer.name))
+            Destroy(goParent.transform.Find(otherPlayer.name).gameObject);
         CheckPlayerCount();
     }
 

@@ -154,7 +154,7 @@ public class PhoStateAllClient : MonoBehaviour
                 {
                     stSync.TimeWaitSet(stSync.fWaitOpenCardFirst);
                     isAnimFinish = false;
-                    pdLocal.ShowCard(false);
+                    if (pdLocal != null) pdLocal.ShowCard(false);
                 }
                 break;
 
@@ -191,7 +191,7 @@ public class PhoStateAllClient : MonoBehaviour
                 {
                     stSync.TimeWaitSet(stSync.fWaitOpenCard3rd);
                     isAnimFinish = false;
-                    pdLocal.ShowCard(false);
+                    if (pdLocal != null) pdLocal.ShowCard(false);
                 }
                 break;
 
@@ -230,7 +230,7 @@ public class PhoStateAllClient : MonoBehaviour
                 {
                     stSync.TimeWaitSet(stSync.fWaitOpenCard3rd);
                     isAnimFinish = false;
-                    pdLocal.ShowCard(false);
+                    if (pdLocal != null) pdLocal.ShowCard(false);
                 }
                 break;
             case EnumState.DealerInComeOutCome:
@@ -612,10 +612,10 @@ public class PhoStateAllClient : MonoBehaviour
                     // The dealer's bet pile grows by the total taken from all losers in this pass.
                     // Its count-up ends with the slowest loser's last chip.
                     pdDealer.ps.pm.AnimMoneyBetLoad(pdDealer.iMoneyBet, pdDealer.iMoneyBet + iBetLoad, stSync.fTimeWaitDealyTime * iMultiMax, pdDealer, true, isDealerGet);
-                    // Both timers add fTimeWaitDealyTime to iMultiMax instead of multiplying them,
-                    // unlike the staggered chip delays above. Example: delay 0.2 and iMultiMax 2
-                    // give a wait of 2.2, while the last chip starts at 0.4.
-                    stSync.TimeWaitSet(stSync.fTimeSubBetIn + stSync.fTimeSubBetWait + (stSync.fTimeWaitDealyTime + iMultiMax));
+                    // The wait ends fTimeSubBetWait after the last chip lands: that chip starts at
+                    // fTimeWaitDealyTime * iMultiMax. Example: delay 0.2 and iMultiMax 2 start it at
+                    // 0.4.
+                    stSync.TimeWaitSet(stSync.fTimeSubBetIn + stSync.fTimeSubBetWait + (stSync.fTimeWaitDealyTime * iMultiMax));
                     stSync.iComeState = 3;
                 }
                 break;
@@ -709,9 +709,8 @@ public class PhoStateAllClient : MonoBehaviour
                     }
 
                     pdDealer.ps.pm.AnimMoneyBetLoad(pdDealer.iMoneyBet, pdDealer.iMoneyBet - iBetLoad, stSync.fTimeWaitDealyTime * iMultiMax, pdDealer, true, isDealerGet);
-                    // Same wait formula as the loser phase, so it carries the same sum of delay
-                    // and iMultiMax rather than a product.
-                    stSync.TimeWaitSet(stSync.fTimeSubBetIn + stSync.fTimeSubBetWait + (stSync.fTimeWaitDealyTime + iMultiMax));
+                    // Same wait formula as the loser phase.
+                    stSync.TimeWaitSet(stSync.fTimeSubBetIn + stSync.fTimeSubBetWait + (stSync.fTimeWaitDealyTime * iMultiMax));
                     stSync.iComeState = 7;
                 }
                 break;
@@ -841,7 +840,7 @@ public class PhoStateAllClient : MonoBehaviour
         // The draw choice is offered only to the side whose turn this is: players when isdealer is
         // false, the dealer when it is true. It is also offered only when the point sum is 3 or
         // less. A Pok hand may only decline; any other hand defaults to drawing.
-        if (pdLocal.iNumSum <= 3 && isDealer == isdealer)
+        if (pdLocal != null && pdLocal.iNumSum <= 3 && isDealer == isdealer)
         {
             if (pdLocal.enType == enumCardType.Pok)
             {

@@ -454,8 +454,8 @@ public class PhoStateMaster : MonoBehaviour {
 	/// <summary>
 	/// Settles each showing player, other than the one at position 10, one at a time. The next
 	/// Resulting call is not sent until the previous callback sets isEnd. This keeps backend
-	/// settlements for the same dealer strictly ordered. If a callback never fires, the coroutine
-	/// waits forever and RPCPFSetWin is never sent.
+	/// settlements for the same dealer strictly ordered. Resulting calls back when its call fails
+	/// too, so the coroutine goes on to RPCPFSetWin.
 	/// </summary>
 	public IEnumerator SendResulting(){
 		Debug.Log ("SendResulting");

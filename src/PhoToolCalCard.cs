@@ -151,7 +151,7 @@ public class PhoToolCalCard : MonoBehaviour {
 
 	public static bool IsReang(int a,int b,int c,int imax) {
 		bool b1 = false;
-		if (imax - 1 == (a + b + c) / 3f) {
+		if (imax - 1 == (a + b + c) / 3f && a != b && b != c && a != c) {
 			b1 = true;
 		}
 		return b1;
@@ -221,7 +221,7 @@ public class PhoToolCalCard : MonoBehaviour {
 
 	public static int ReturnBigMain(PDCard pdCard,int i) {
 		int ib =0;
-		if (pdCard.iNumSub == i) {
+		if (ValueMaxA (pdCard.iNumSub) == i) {
 			ib = ValueMain (pdCard.iNumMain);
 		}
 		return ib;

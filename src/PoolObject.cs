@@ -126,8 +126,10 @@ public static class PoolObject {
                 if (list[i] == null) {
                     list.RemoveAt(i);
                     // RemoveAt shifts later items down, so the loop counter steps back to keep the
-                    // count of remaining items right.
+                    // count of remaining items right, and a start past the removed item moves with
+                    // its item.
                     --index;
+                    if (i < this.index) --this.index;
                 }
                 else if (list[i].activeSelf == false) {
                     // An item is only taken out of the search once the caller activates it;

@@ -31,9 +31,9 @@ public class PrefabCardPos : MonoBehaviour {
 
     public void AnimDealCard(PrefabPlayer ppDealer, PrefabPlayer ppPlayer, int iCard, float fDelay) {
 
-        // Dealer face position in this seat's card-slot space, found by adding the dealer's nested
-        // anchors and subtracting this seat's; every card uses slot 1 as its reference.
-        Vector2 v2From = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pcp.rtfPos.anchoredPosition + ppDealer.ps.pfp.rtfFace.anchoredPosition - ppPlayer.ps.rtfPos.anchoredPosition - rtfPos.anchoredPosition - rtfPos1.anchoredPosition;
+        // Dealer face position in this card's slot space, found by adding the dealer's nested
+        // anchors and subtracting this seat's and the card's own slot.
+        Vector2 v2From = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pcp.rtfPos.anchoredPosition + ppDealer.ps.pfp.rtfFace.anchoredPosition - ppPlayer.ps.rtfPos.anchoredPosition - rtfPos.anchoredPosition - (iCard == 2 ? rtfPos2 : iCard == 3 ? rtfPos3 : rtfPos1).anchoredPosition;
 
         // Any iCard other than 1..3 keeps the card chosen on the previous call.
         switch (iCard) {

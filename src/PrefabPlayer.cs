@@ -12,6 +12,7 @@ public class PrefabPlayer : MonoBehaviour {
     public string sName;
     public int iMoney;
     public int iMoneyBet;
+    public int iMoneyStartBet;
     public int iMoneySubBet;
 
     public bool isEnd;
@@ -59,6 +60,7 @@ public class PrefabPlayer : MonoBehaviour {
 
     public void SetBet (int iBet) {
         iMoneyBet = iBet;
+        iMoneyStartBet = iBet;
         // Only the display shows money minus bet; iMoney itself does not change here.
         ps.pmp.pfMoneyMain.SetMoney(iMoney - iMoneyBet);
         ps.pmp.pfMoneyBet.SetMoney(iMoneyBet);

@@ -6,8 +6,9 @@ using PlayFab.ClientModels;
 
 /// <summary>
 /// Sends one cloud script request per action and applies the reply to the local player's seat
-/// through stSync. Each success callback does its work only when the call succeeds, and every error
-/// callback is empty.
+/// through stSync. Each success callback does its work only when the call succeeds; a call that
+/// takes atDone logs its error and still calls atDone (OpenGroup instead sends the table back to
+/// wait for a new turn), and the other error callbacks are empty.
 /// </summary>
 public class WriteEvent : MonoBehaviour
 {
@@ -298,11 +299,12 @@ public class WriteEvent : MonoBehaviour
 		
 		PlayFabClientAPI.ExecuteCloudScript(request, result =>
 		{
-			// atDone runs only when the call succeeds.
 			atDone.Invoke();
 		} ,
 		error=>
 		{
+			Debug.LogError("UpdateDealerHand: " + error);
+			atDone.Invoke();
 		});
 	}
 
@@ -478,8 +480,9 @@ public class WriteEvent : MonoBehaviour
 		{
 			PlayFab.Json.JsonObject data = (PlayFab.Json.JsonObject)result.FunctionResult;
 			object finalresult;
-			// Without a "result" key nothing is recorded and atDone is not called.
-			if (data.TryGetValue("result", out finalresult))
+			// Without a "result" key (a script error has no reply at all) nothing is recorded, and
+			// atDone is still called.
+			if (data != null && data.TryGetValue("result", out finalresult))
 			{
 				enumWinType winTypeVal = enumWinType.None;
 				// Any other result string leaves the value as None.
@@ -499,11 +502,13 @@ public class WriteEvent : MonoBehaviour
 				// Dictionary.Add throws if sName already has an entry, so each name can be settled
 				// once until playerWinDict is cleared.
 				stSync.playerWinDict.Add(sName, (byte)winTypeVal);
-				atDone.Invoke();
 			}
+			atDone.Invoke();
 		} ,
 		error=>
 		{
+			Debug.LogError("Result: " + error);
+			atDone.Invoke();
 		});
 	}
 
@@ -530,6 +535,9 @@ public class WriteEvent : MonoBehaviour
 		} ,
 		error=>
 		{
+			// No group to deal in: the table waits for a new turn instead of playing on.
+			Debug.LogError("OpenRoom: " + error);
+			stSync.enState = EnumState.WaitForNewTurn;
 		});
 	}
 
@@ -597,6 +605,9 @@ public class WriteEvent : MonoBehaviour
 			atDone.Invoke();
 
 		}, error => {
+			// The seat keeps the balance it shows.
+			Debug.LogError("GetUserInventory: " + error);
+			atDone.Invoke();
 		}, null);
 	}
 }

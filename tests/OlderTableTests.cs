@@ -31,29 +31,47 @@ public class OlderTableTests : IClassFixture<Server>
 		return Object.FindObjectsOfType<T>().First(c => c.name == name);
 	}
 
+	// This process's player makes the room and takes the dealer's seat; the others join it from Host processes.
+	static PhoStateSync Sit(string id, string room)
+	{
+		SceneManager.LoadScene("OlderTable");
+		Engine.RunFor(0.2f);
+		Find<InputField>("id").text = id;
+		Find<InputField>("pass").text = "12341234";
+		Find<InputField>("room").text = room;
+		Find<Button>("Join").onClick.Invoke();
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<PhoStateSync>()?.enState == EnumState.WaitForPlay, 15));
+		return Object.FindObjectOfType<PhoStateSync>();
+	}
+
+	static Player Join(List<Player> others, string id, string room)
+	{
+		var p = new Player("OlderTable", id, "P" + id);
+		others.Add(p);
+		foreach (string t in new[] { "type id " + id, "type pass 12341234", "type room " + room, "click Join" }) p.Touch(t);
+		return p;
+	}
+
+	static void Leave(List<Player> others)
+	{
+		foreach (var p in others) p.Dispose();
+		PhotonNetwork.Disconnect();
+		Engine.RunFor(0.2f);
+		PhotonNetwork.autoJoinLobby = true;
+		SceneManager.UnloadScene("UI_GamePlay");
+	}
+
 	[Fact]
 	public void O1_Three_players_play_a_round_of_the_older_table_settled_by_its_CloudScripts()
 	{
 		Accounts("2001", "2002", "2003");
-		SceneManager.LoadScene("OlderTable");
-		Engine.RunFor(0.2f);
-		Find<InputField>("id").text = "2001";
-		Find<InputField>("pass").text = "12341234";
-		Find<InputField>("room").text = "o1";
-		Find<Button>("Join").onClick.Invoke();
-		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<PhoStateSync>()?.enState == EnumState.WaitForPlay, 15));
-		var state = Object.FindObjectOfType<PhoStateSync>();
+		var state = Sit("2001", "o1");
 		var seats = state.pySync.pdPositionList;
 
 		var others = new List<Player>();
 		try
 		{
-			foreach (string id in new[] { "2002", "2003" })
-			{
-				var p = new Player("OlderTable", id, "P" + id);
-				others.Add(p);
-				foreach (string t in new[] { "type id " + id, "type pass 12341234", "type room o1", "click Join" }) p.Touch(t);
-			}
+			foreach (string id in new[] { "2002", "2003" }) Join(others, id, "o1");
 
 			// The master client runs the round; each player's result is kept with both hands' values when it is settled.
 			var seen = new List<EnumState>();
@@ -80,11 +98,51 @@ public class OlderTableTests : IClassFixture<Server>
 		}
 		finally
 		{
-			foreach (var p in others) p.Dispose();
-			PhotonNetwork.Disconnect();
-			Engine.RunFor(0.2f);
-			PhotonNetwork.autoJoinLobby = true;
-			SceneManager.UnloadScene("UI_GamePlay");
+			Leave(others);
+		}
+	}
+
+	[Fact]
+	public void O1_Seats_follow_players_who_leave_come_back_mid_round_or_find_the_table_full()
+	{
+		Accounts("2011", "2012", "2013");
+		Facebook.Unity.FB.Init();
+		Facebook.Unity.FB.LogInWithReadPermissions();   // the seats ask Facebook for their players' pictures
+		var state = Sit("2011", "o1seats");
+		PDPosition seat1 = state.pySync.pdPositionList[0];
+		var others = new List<Player>();
+		try
+		{
+			// Seat 1 changes hands before the round: the new player's picture is fetched too.
+			Texture blank = seat1.pf.rawImgFace.texture;
+			Player first = Join(others, "2012", "o1seats");
+			Assert.True(Engine.RunUntil(() => seat1.pf.rawImgFace.texture != blank, 60));
+			Texture face = seat1.pf.rawImgFace.texture;
+			first.Dispose();
+			Assert.True(Engine.RunUntil(() => !state.pySync.allPlayerDict.ContainsKey("2012"), 60));
+			Player second = Join(others, "2013", "o1seats");
+			Assert.True(Engine.RunUntil(() => seat1.pf.rawImgFace.texture != face, 60));
+
+			// Eight more players register (the call each one's table sends): the round opens with the table full.
+			for (int i = 2; i <= 9; i++) state.pySync.RPCRegisterPlayer("seat" + i, "", "", 1000000);
+			Assert.True(Engine.RunUntil(() => state.enBuffState == EnumState.OpenGroup, 15));
+			// A player who drops out mid-round and comes back is connected again.
+			second.Dispose();
+			Assert.True(Engine.RunUntil(() => seat1.pf.goDisconnect.activeSelf, 60));
+			Player back = Join(others, "2013", "o1seats");
+			Assert.True(Engine.RunUntil(() => !seat1.pf.goDisconnect.activeSelf, 60));
+			// A player who finds every seat taken watches as a guest: the state and the seats' changes show.
+			Player guest = Join(others, "2012", "o1seats");
+			Assert.True(Engine.RunUntil(() => state.pySync.allPlayerDict.ContainsKey("2012"), 60));
+			back.Dispose();
+			Assert.True(Engine.RunUntil(() => seat1.pf.goDisconnect.activeSelf, 60));
+			Engine.RunFor(2);
+			guest.Until("texts State", "State: OpenGroup", null, 60);
+			guest.Until("texts Disconnect", "Seat1/Face/Disconnect", null, 60);
+		}
+		finally
+		{
+			Leave(others);
 		}
 	}
 
@@ -115,6 +173,8 @@ public class OlderTableTests : IClassFixture<Server>
 			if (p.enWin == enumWinType.Win) Assert.True(p.iMoney > start[i]);
 			if (p.enWin == enumWinType.Lose) Assert.True(p.iMoney < start[i]);
 		}
+		// Money only moves between the players and the dealer: the table's total stays.
+		Assert.Equal(start.Sum(), demo.playerList.Sum(p => p.iMoney));
 
 		// "Finish" plays it again: a new table.
 		demo.goFinishPanel.GetComponentInChildren<Button>().onClick.Invoke();

@@ -31,6 +31,7 @@ public class TableRulesTests
 	[InlineData(enumCardType.Straight, 8054, 5, 4, 0, 3, 0, 4, 0, 5)]       // 4 5 6 one suit
 	[InlineData(enumCardType.Sean, 7112, 0, 3, 0, 10, 1, 10, 2, 11)]        // J J Q
 	[InlineData(enumCardType.Reang, 6042, 2, 3, 0, 2, 1, 3, 2, 4)]          // 3 4 5 mixed suits
+	[InlineData(enumCardType.None, 20, 2, 1, 0, 1, 1, 4, 2, 4)]             // 2 5 5: a pair above a low card is no run
 	[InlineData(enumCardType.None, 60, 6, 3, 0, 1, 0, 4, 0, 8)]             // 2 5 9 one suit: three deng
 	[InlineData(enumCardType.Bod, -1, 0, 1, 0, 2, 1, 6, 2, 12)]             // 3 7 K: Bod
 	public void Hand_value_type_and_multiplier(enumCardType type, int cal, int sum, int multi, params int[] suitRank)
