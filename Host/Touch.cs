@@ -8,6 +8,7 @@
 //   buttons                  the visible buttons, toggles and input fields
 //   gui                      what the OnGUI screens show; press LABEL [N] and guitype N TEXT touch them
 //   wait SECONDS             lets the game run
+//   pause true|false         the app goes to the background or comes back
 //   quit
 // PATH is an object's name or the end of its path (a/b/c), with #N for the Nth match.
 using System;
@@ -79,6 +80,7 @@ namespace Host
 					GUI.Press(label, nth);
 					return Frames(2);
 				case "guitype": GUI.Type(int.Parse(arg), rest); return Frames(2);
+				case "pause": Engine.Pause(bool.Parse(arg)); break;
 				case "wait": return Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 				case "quit": Quit = true; break;
 				default: throw new ArgumentException("unknown touch: " + verb);

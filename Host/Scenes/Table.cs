@@ -155,7 +155,8 @@ namespace Host
 			var bet = table.AddComponent<BetUI>();
 			var auto = table.AddComponent<AutoplaySettingScript>();
 			table.AddComponent<HandlePhotonCallback>();
-			table.AddComponent<AndroidOnFocus>();
+			var focus = table.AddComponent<AndroidOnFocus>();
+			focus.enable = focus.KickOnLost = true;
 			var ranks = table.AddComponent<RankSpriteReference>();
 			ranks.ranks = new Sprite[6];
 			for (int i = 0; i < ranks.ranks.Length; i++) ranks.ranks[i] = new Sprite { name = "rank " + i };

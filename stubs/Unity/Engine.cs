@@ -49,6 +49,9 @@ namespace UnityEngine
 			finally { Scenes.assetMode--; }
 		}
 
+		/// <summary>Host: the application goes to the background (true) or comes back (false): OnApplicationPause on the running scripts.</summary>
+		public static void Pause(bool pause) { foreach (var mb in Behaviours()) if (Runs(mb)) Messages.Call(mb, "OnApplicationPause", pause); }
+
 		/// <summary>Host: the roots kept by DontDestroyOnLoad.</summary>
 		public static GameObject[] DontDestroyRoots() { return Scenes.dontDestroy.roots.Where(g => !g.destroyed).ToArray(); }
 
