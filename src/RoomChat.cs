@@ -117,9 +117,8 @@ public class RoomChat : PunBehaviour
              UserViewWindow.Open(message_obj.id, () => { });
          });
 
-        // Lines match on display name, not id, so another player with the same display name is
-        // also right-aligned.
-        text.alignment = message_obj.s == temp.s ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft;
+        // The local player's own lines (matched on the unique id) are right-aligned.
+        text.alignment = message_obj.id == temp.id ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft;
 
         clone.transform.SetAsLastSibling();
         clone.SetActive(true);

@@ -299,18 +299,21 @@ public class StartGame : MonoBehaviour {
             public Vector3 point;
             public Vector3 offset;
             /// <summary>
-            /// Result follows list1's length and positions. Missing entries in list2 count as 0.
+            /// Sums the entries of the same round (the same point); a round in only one list keeps its
+            /// own money.
             /// </summary>
             public static List<DrawLineResult> Merge(List<DrawLineResult> list1, List<DrawLineResult> list2) {
-                // same size 
+                // round by round
                 List<DrawLineResult> lists = new List<DrawLineResult>();
                 for (int i = 0; i < list1.Count; i++) {
+                    DrawLineResult same = list2.Find(r => r.point.x == list1[i].point.x);
                     lists.Add(new DrawLineResult{
-                        money = list1[i].money + (i < list2.Count ? list2[i].money : 0f),
+                        money = list1[i].money + (same != null ? same.money : 0f),
                         point = list1[i].point,
                         offset = list1[i].offset
                     });
                 }
+                lists.AddRange(list2.FindAll(r => !list1.Exists(l => l.point.x == r.point.x)));
                 return lists;
             }
         }

@@ -16,12 +16,11 @@ public class TextData
     public static string wanna_get_more_card { get { return new string[] { "จะเรียกไพ่เพิ่มหรือไม่?", "" }[index]; } }
     public static string wait_for_other_call_card { get { return new string[] { "รอผู้เล่นอื่นจั่วไพ่", "" }[index]; } }
     /// <summary>
-    /// These arrays hold a single entry, so any index other than 0 throws an
-    /// IndexOutOfRangeException.
+    /// These read the same in both languages.
     /// </summary>
-    public static string sorry_full_is_full { get { return new string[] { "Sorry, room is full, please join other room" }[index]; } }
-    public static string sorry_cant_add_more_hand { get { return new string[] { "Sorry, can't add more hand." }[index]; } }
-    public static string leave { get { return new string[] { "leave" }[index]; } }
+    public static string sorry_full_is_full { get { return new string[] { "Sorry, room is full, please join other room", "Sorry, room is full, please join other room" }[index]; } }
+    public static string sorry_cant_add_more_hand { get { return new string[] { "Sorry, can't add more hand.", "Sorry, can't add more hand." }[index]; } }
+    public static string leave { get { return new string[] { "leave", "leave" }[index]; } }
     public static string no { get { return new string[] { "ไม่", "" }[index]; } }
     public static string yes { get { return new string[] { "ใช่", "" }[index]; } }
     public static string yes_more_card { get { return new string[] { "ขอไพ่เพิ่ม", "" }[index]; } }

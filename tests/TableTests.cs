@@ -293,6 +293,16 @@ public class TableTests : IClassFixture<Server>
 		finally { Quit(both); }
 	}
 
+	// T13: a player's graph labels sum each round's hands, whichever of the hands played in it.
+	[Fact]
+	public void History_graph_labels_sum_each_round()
+	{
+		StartGame.Setting.DrawLineResult At(float x, float money) => new StartGame.Setting.DrawLineResult { point = new UnityEngine.Vector3(x, 0, 0), money = money };
+		var merged = StartGame.Setting.DrawLineResult.Merge(new List<StartGame.Setting.DrawLineResult> { At(10, 20), At(30, -20) },
+			new List<StartGame.Setting.DrawLineResult> { At(30, 5), At(50, 7) });
+		Assert.Equal(new[] { 20f, -15f, 7f }, merged.OrderBy(r => r.point.x).Select(r => r.money));
+	}
+
 	// The player's PlayFab id, as the table logged it for the player's own hand (PokdengHand.GetCurrentHandValue).
 	static string PlayFabId(Player p)
 	{
@@ -308,15 +318,16 @@ public class TableTests : IClassFixture<Server>
 
 	// T5, T4, T12: in a room whose cards open after 5 s (plus the base 5 s), the player peels the second card by
 	// dragging it up and sees it at once, while the dealer's opens only when the time is out; the queued bet becomes the
-	// round's bet and is changed while betting, and is what the round settles; a chat line reaches everyone.
+	// round's bet and is changed while betting, and is what the round settles; a chat line reaches everyone. T1: a
+	// newcomer while the player is asked for a third card sees no score on the dealer's hand, whose cards are down.
 	[Fact]
 	public void The_player_peels_bets_and_chats()
 	{
-		Player[] both = SignUp("Dealer", "Player");
-		Player dealer = both[0], player = both[1];
+		Player[] all = SignUp("Dealer", "Player", "Newcomer");
+		Player dealer = all[0], player = all[1], newcomer = all[2];
 		try
 		{
-			Table(dealer, new[] { player }, 0);
+			string number = Table(dealer, new[] { player }, 0);
 			player.Touch("type ChatInput hello table");
 			player.Touch("click ChatSend");
 			Assert.Contains("hello table", Until(dealer, "texts Chat/Lines", names[player]));
@@ -333,7 +344,7 @@ public class TableTests : IClassFixture<Server>
 			player.Touch("click BetAdd");
 			player.Touch("click BetMinus");
 			Assert.EndsWith(": 20", Until(player, "texts BetValue", "BetValue"));
-			Assert.EndsWith("BetChips(Clone)/Text: 20", Until(dealer, "texts BetChips", "BetChips", null, 30));
+			Assert.EndsWith("/Chips/BetChips(Clone)/Text: 20", Until(dealer, "texts BetChips", "BetChips", null, 30));
 
 			WaitLog(player, "to: ViewDealCard");
 			player.Touch("wait 1.8");
@@ -345,6 +356,14 @@ public class TableTests : IClassFixture<Server>
 			Until(dealer, "texts Score", "Score", l => HandLine(dealer, names[dealer], 0, "/Score/Text:") != null, 20);
 			Assert.True(DateTime.UtcNow - dragged > TimeSpan.FromSeconds(6));
 
+			// The newcomer comes in once the player is asked (a dealer's pok ends the round without asking).
+			while (Logged(player, "to: CallCard") == 0 && Logged(dealer, "\"game_id\"") == round) player.Touch("wait 0.3");
+			if (Logged(dealer, "\"game_id\"") == round)
+			{
+				Join(newcomer, number);
+				newcomer.Touch("wait 3");
+				Assert.Null(HandLine(newcomer, names[dealer], 0, "/Score/Text:"));
+			}
 			while (Logged(dealer, "\"game_id\"") == round)
 			{
 				Answer(player, w => false);
@@ -355,7 +374,7 @@ public class TableTests : IClassFixture<Server>
 			output.WriteLine(report.ToString());
 			Assert.Contains(report["player"], h => (string)h["playfab_id"] == PlayFabId(player) && (int)h["bet"] == 2000);
 		}
-		finally { Quit(both); }
+		finally { Quit(all); }
 	}
 
 	// The Host process of a player's device (to drop or freeze it as a lost connection or a hung device would).
@@ -385,7 +404,7 @@ public class TableTests : IClassFixture<Server>
 
 	// T8, T10: the player's autoplay (draw on 6 or less, play on when disconnected) decides the third card; then the
 	// player's device drops during a round: the hand is marked, the bot plays it, it stays after the round, and the
-	// player signs in again, rejoins the room and takes the hand back.
+	// player signs in again, rejoins the room and takes the hand back; the app sent to the background leaves again.
 	[Fact]
 	public void Autoplay_decides_plays_on_for_a_dropped_player_who_comes_back()
 	{
@@ -441,6 +460,9 @@ public class TableTests : IClassFixture<Server>
 				Assert.True(DateTime.UtcNow < end, "the hand stayed marked");
 				dealer.Touch("wait 0.3");
 			}
+
+			back.Touch("pause true");
+			Assert.Contains("ไม่เสถียร", back.WaitText("ErrorMessage", 30));
 		}
 		finally { Quit(both); if (back != null) Quit(back); }
 	}

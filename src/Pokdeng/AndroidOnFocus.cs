@@ -22,7 +22,7 @@ namespace Pokdeng
 			Debug.Log("On Application Pause: " + pause);
 			if (this.enable)
 			{
-				this.OnFocus(pause);
+				this.OnFocus(!pause);
 			}
 		}
 		

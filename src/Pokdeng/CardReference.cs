@@ -48,7 +48,7 @@ namespace Pokdeng
 
         public static void SetView(GameObject card, int view)
         {
-            Animator anim = card.GetComponentInChildren<Animator>();
+            Animator anim = card.GetComponentInChildren<Animator>(true);
             card.gameObject.SetActive(view != -2);
             if(view == -1)
             {

@@ -121,6 +121,7 @@ namespace Pokdeng
 
             if (string.IsNullOrEmpty(first_in_list) || HowManyHandThisPlayerHave(first_in_list) >= 2)
             {
+                IsProcessing = false;
                 DoNext();
                 return;
             }

@@ -175,9 +175,6 @@ namespace Pokdeng
                 return;
 
             Debug.Log("delete player: " + playfab_id);
-            if (Singleton.deleteing_player != null)
-                Singleton.StopCoroutine(Singleton.deleteing_player);
-
             Singleton.deleteing_player = Singleton.StartCoroutine(Singleton.CoroutineDeletePlayer(playfab_id));
         }
 

@@ -54,7 +54,7 @@ namespace Pokdeng
 				return;
 
 			var item = PoolObject.GetPoolItem (Singleton.betPrefab.gameObject);
-			item.transform.parent.SetParent (Singleton.root, false);
+			item.transform.SetParent (Singleton.root, false);
 			// The stack starts at the seat and slides to that seat's money spot over animateTime
 			// seconds.
 			item.transform.position = TableRefer.Singleton.localSeats [seat].position;

@@ -46,7 +46,7 @@ namespace Pokdeng
 
 			if(players == null || players.Length == 0)
 			{
-				RpcCreatePlayer();
+				photonView.RPC("RpcCreatePlayer",PhotonTargets.All);
 				return;
 			}
 

@@ -56,7 +56,7 @@ public class PokdengHand : Photon.PunBehaviour
             CardReference.SetCard(cards[0], data.Hand1);
             CardReference.SetCard(cards[1], data.Hand2);
             CardReference.SetCard(cards[2], data.Hand3);
-            bool result = (int)PokdengMain.Singleton.gameState > 7;
+            bool result = (int)PokdengMain.Singleton.gameState > 7 && data.Hand1 != -1;
             scoreRoot.SetActive(result);
             if (result)
                 score.text = data.toString();
@@ -164,6 +164,7 @@ public class PokdengHand : Photon.PunBehaviour
         public State GetState{ get{ return (State)St; } }
         void Copy(SyncData source)
         {
+            dTime = source.dTime;
             sPID = source.sPID;
             O = source.O;
             H = source.H;
@@ -444,7 +445,15 @@ public class PokdengHand : Photon.PunBehaviour
     {
         PhotonView view = viewAndPlayer[0] as PhotonView;
         PhotonPlayer requestingPlayer = viewAndPlayer[1] as PhotonPlayer;
+        if (!MayOwn(view, requestingPlayer))
+            return;
         view.TransferOwnership(requestingPlayer);
+    }
+    // A hand's view goes only to the player whose PlayFab id it holds (the "id" player property).
+    public static bool MayOwn(PhotonView view, PhotonPlayer player)
+    {
+        PokdengHand requested = view.GetComponent<PokdengHand>();
+        return requested == null || requested.playfabID == (string)player.CustomProperties["id"];
     }
     private IEnumerator Start()
     {
@@ -482,6 +491,9 @@ public class PokdengHand : Photon.PunBehaviour
             if (playfabID == PF_User.info.AccountInfo.PlayFabId)
             {
                 Debug.Log(photonView.viewID + " request ownership");
+                // Granted once this player's PlayFab id is a player property (PokdengConnection).
+                while (!PhotonNetwork.player.CustomProperties.ContainsKey("id"))
+                    yield return null;
                 photonView.RequestOwnership();
                 while (!photonView.isMine)
                 {
@@ -674,6 +686,7 @@ public class PokdengHand : Photon.PunBehaviour
             {
                 if (!isShow)
                 {
+                    rrr.ResetHand();
                     rrr.Hand1 = -1;
                     rrr.Hand2 = -1;
                     rrr.Hand3 = -1;
@@ -683,6 +696,7 @@ public class PokdengHand : Photon.PunBehaviour
             {
                 if (!isShow)
                 {
+                    rrr.ResetHand();
                     rrr.Hand1 = -1;
                     rrr.Hand2 = -1;
                     rrr.Hand3 = -2;

@@ -73,6 +73,7 @@ namespace Pokdeng {
         public override void OnOwnershipRequest(object[] viewAndPlayer) {
             PhotonView view = viewAndPlayer[0] as PhotonView;
             PhotonPlayer requestingPlayer = viewAndPlayer[1] as PhotonPlayer;
+            if (!PokdengHand.MayOwn(view, requestingPlayer)) return;
             view.TransferOwnership(requestingPlayer);
         }
 
