@@ -22,6 +22,7 @@ namespace Pokdeng
         }
 
         private Coroutine deleteing_player;
+        private string deleteing_id;
 
         /// <summary>
         /// A dealer counts as present only when the room's "dealer" property is a non-empty string.
@@ -175,9 +176,11 @@ namespace Pokdeng
                 return;
 
             Debug.Log("delete player: " + playfab_id);
-            if (Singleton.deleteing_player != null)
+            // Only a removal of the same player starts over; another player's removal runs on.
+            if (Singleton.deleteing_player != null && Singleton.deleteing_id == playfab_id)
                 Singleton.StopCoroutine(Singleton.deleteing_player);
 
+            Singleton.deleteing_id = playfab_id;
             Singleton.deleteing_player = Singleton.StartCoroutine(Singleton.CoroutineDeletePlayer(playfab_id));
         }
 
