@@ -299,13 +299,12 @@ public class TableTests : IClassFixture<Server>
 	[Fact]
 	public void A_failed_deal_ends_an_unknown_state_is_skipped_and_the_history_keeps_the_newest_rounds()
 	{
-		string server = StandIn.Settings.Server;
 		var job = new Pokdeng.deal_job();
-		StandIn.Settings.Server = "http://127.0.0.1:1";
-		job.Start("DealCardOne", new Pokdeng.dealcardone_input());
-		bool ended = UnityEngine.Engine.RunUntil(() => job.IsDone, 10);
-		StandIn.Settings.Server = server;
-		Assert.True(ended);
+		Server.Unreachable(() =>
+		{
+			job.Start("DealCardOne", new Pokdeng.dealcardone_input());
+			Assert.True(UnityEngine.Engine.RunUntil(() => job.IsDone, 10));
+		});
 
 		var go = new UnityEngine.GameObject("MainGame");
 		go.SetActive(false);
