@@ -43,8 +43,7 @@ public class AdminPlayfab : MonoBehaviour {
 		};
 
 		PlayFabClientAPI.ExecuteCloudScript (request, (ExecuteCloudScriptResult result) => {
-			playerResponse temp = JsonUtility.FromJson<playerResponse>(result.FunctionResult.ToString());
-			onReceive.Invoke(temp);
+			onReceive.Invoke(JsonUtility.FromJson<playerResponse>(result.FunctionResult.ToString()));
 		}, (PlayFabError error) => {
 		}, null);
 	}

@@ -95,8 +95,7 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 foreach (KeyValuePair<string, object> pair in dict)
                 {
-                    var entry = pair.Value as Dictionary<string, object>;
-                    temps.Add(ToEntry(entry, pair.Key));
+                    temps.Add(ToEntry(pair.Value as Dictionary<string, object>, pair.Key));
                 }
             }
             WriteFile(temps);
@@ -111,8 +110,7 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 foreach (KeyValuePair<string, object> pair in dict)
                 {
-                    var entry = pair.Value as Dictionary<string, object>;
-                    dumpLogs.Add(MyDumpLog.ToDumpLog(entry, pair.Key));
+                    dumpLogs.Add(MyDumpLog.ToDumpLog(pair.Value as Dictionary<string, object>, pair.Key));
                 }
             }
             return;
@@ -192,10 +190,9 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 filtered_list = ViewList.FindAll(v =>
                 { 
-                    bool found_anywhere_on_s_b_v = true;
                     return v.message.Contains(filter)
                     || v.timeStamp.Contains(filter)
-                    || v.stackTrace.Contains(filter) == found_anywhere_on_s_b_v; 
+                    || v.stackTrace.Contains(filter); 
                 });
             }
             _prev_filter = filter; 

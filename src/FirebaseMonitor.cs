@@ -87,8 +87,7 @@ public class FirebaseMonitor : MonoBehaviour {
             var pdata = data["player"] as List<object>;
             this.player = new player[pdata.Count];
             for (int i = 0; i < this.player.Length; i++) {
-                var obj = pdata[i] as Dictionary<string, object>;
-                this.player[i] = new player(obj);
+                this.player[i] = new player(pdata[i] as Dictionary<string, object>);
             }
         }
 	}

@@ -28,15 +28,13 @@ public class FirebasePlayerView : MonoBehaviour {
     /// listing the same id twice shows up twice.
     /// </summary>
     void Search(string pfid) {
-        var result = monitor.reports.SelectMany(report => report.player, (report, player) =>
+        this.list = monitor.reports.SelectMany(report => report.player, (report, player) =>
         {
             return new { report, player };
         })
         .Where(a => a.player.playfab_id == pfid)
-        .Select(a => a.report);
-
-
-        this.list = result.ToList();
+        .Select(a => a.report)
+        .ToList();
     }
 
     [System.Serializable]

@@ -48,8 +48,7 @@ public class MyDebug : MonoBehaviour
         {
             if (_singleton == null)
             {
-                MyDebug prefabs = Resources.Load<MyDebug>("Debugger");
-                _singleton = Instantiate(prefabs);
+                _singleton = Instantiate(Resources.Load<MyDebug>("Debugger"));
             }
             return _singleton;
         }

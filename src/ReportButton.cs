@@ -14,7 +14,6 @@ public class ReportButton : MonoBehaviour {
     }
 
     public void OnClick() {
-        var current = detail.activeSelf;
-        detail.SetActive(!current);
+        detail.SetActive(!detail.activeSelf);
     }
 }
