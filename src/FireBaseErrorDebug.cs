@@ -64,8 +64,8 @@ public class FireBaseErrorDebug : MonoBehaviour
         string json = JsonUtility.ToJson(obj);
         // Encoding.Unicode is UTF-16; the viewer decodes with the same encoding and must stay in
         // step.
-        byte[] b = System.Text.Encoding.Unicode.GetBytes(json);
-        string base64_dump = System.Convert.ToBase64String(b);
+        byte[] bytes = System.Text.Encoding.Unicode.GetBytes(json);
+        string base64_dump = System.Convert.ToBase64String(bytes);
         dumpLog.base64 = base64_dump;
         firebase.Child("dump logs").Push(JsonUtility.ToJson(dumpLog), true);
     }

@@ -28,8 +28,8 @@ public class FireBaseReportViewer : MonoBehaviour
                 {
                     // Must mirror the uploader: base64, then UTF-16, then JSON. A malformed
                     // payload throws here.
-                    byte[] b = System.Convert.FromBase64String(this.base64);
-                    string json = System.Text.Encoding.Unicode.GetString(b);
+                    byte[] bytes = System.Convert.FromBase64String(this.base64);
+                    string json = System.Text.Encoding.Unicode.GetString(bytes);
                     this._obj = JsonUtility.FromJson<MyDebug.MyJson>(json);
                 }
                 return this._obj;
@@ -348,10 +348,10 @@ public class FireBaseReportViewer : MonoBehaviour
 
     Texture2D Base64ToImage(string base64)
     {
-        byte[] b = System.Convert.FromBase64String(base64);
+        byte[] bytes = System.Convert.FromBase64String(base64);
         // Size is a placeholder; LoadImage resizes the texture to the image.
         Texture2D tex = new Texture2D(2,2);
-        tex.LoadImage(b);
+        tex.LoadImage(bytes);
         return tex;
     }
 

@@ -32,8 +32,8 @@ public class FirebasePlayerView : MonoBehaviour {
         {
             return new { report, player };
         })
-        .Where(a => a.player.playfab_id == pfid)
-        .Select(a => a.report)
+        .Where(pair => pair.player.playfab_id == pfid)
+        .Select(pair => pair.report)
         .ToList();
     }
 

@@ -469,10 +469,10 @@ public class MyDebug : MonoBehaviour
             if (Input.GetMouseButtonDown(0))
             {
                 _start_time = float.MaxValue;
-                float r = Screen.width * 0.05f;
-                if (Input.mousePosition.x < r)
+                float reach = Screen.width * 0.05f;
+                if (Input.mousePosition.x < reach)
                 {
-                    if (Input.mousePosition.y < r)
+                    if (Input.mousePosition.y < reach)
                     {
                         _start_time = Time.time;
                     }
