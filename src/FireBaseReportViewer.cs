@@ -28,8 +28,8 @@ public class FireBaseReportViewer : MonoBehaviour
                 {
                     // Must mirror the uploader: base64, then UTF-16, then JSON. A malformed
                     // payload throws here.
-                    byte[] b = System.Convert.FromBase64String(this.base64);
-                    string json = System.Text.Encoding.Unicode.GetString(b);
+                    byte[] bytes = System.Convert.FromBase64String(this.base64);
+                    string json = System.Text.Encoding.Unicode.GetString(bytes);
                     this._obj = JsonUtility.FromJson<MyDebug.MyJson>(json);
                 }
                 return this._obj;
@@ -95,8 +95,7 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 foreach (KeyValuePair<string, object> pair in dict)
                 {
-                    var entry = pair.Value as Dictionary<string, object>;
-                    temps.Add(ToEntry(entry, pair.Key));
+                    temps.Add(ToEntry(pair.Value as Dictionary<string, object>, pair.Key));
                 }
             }
             WriteFile(temps);
@@ -111,8 +110,7 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 foreach (KeyValuePair<string, object> pair in dict)
                 {
-                    var entry = pair.Value as Dictionary<string, object>;
-                    dumpLogs.Add(MyDumpLog.ToDumpLog(entry, pair.Key));
+                    dumpLogs.Add(MyDumpLog.ToDumpLog(pair.Value as Dictionary<string, object>, pair.Key));
                 }
             }
             return;
@@ -192,10 +190,9 @@ public class FireBaseReportViewer : MonoBehaviour
             {
                 filtered_list = ViewList.FindAll(v =>
                 { 
-                    bool found_anywhere_on_s_b_v = true;
                     return v.message.Contains(filter)
                     || v.timeStamp.Contains(filter)
-                    || v.stackTrace.Contains(filter) == found_anywhere_on_s_b_v; 
+                    || v.stackTrace.Contains(filter); 
                 });
             }
             _prev_filter = filter; 
@@ -351,10 +348,10 @@ public class FireBaseReportViewer : MonoBehaviour
 
     Texture2D Base64ToImage(string base64)
     {
-        byte[] b = System.Convert.FromBase64String(base64);
+        byte[] bytes = System.Convert.FromBase64String(base64);
         // Size is a placeholder; LoadImage resizes the texture to the image.
         Texture2D tex = new Texture2D(2,2);
-        tex.LoadImage(b);
+        tex.LoadImage(bytes);
         return tex;
     }
 

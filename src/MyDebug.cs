@@ -48,8 +48,7 @@ public class MyDebug : MonoBehaviour
         {
             if (_singleton == null)
             {
-                MyDebug prefabs = Resources.Load<MyDebug>("Debugger");
-                _singleton = Instantiate(prefabs);
+                _singleton = Instantiate(Resources.Load<MyDebug>("Debugger"));
             }
             return _singleton;
         }
@@ -470,10 +469,10 @@ public class MyDebug : MonoBehaviour
             if (Input.GetMouseButtonDown(0))
             {
                 _start_time = float.MaxValue;
-                float r = Screen.width * 0.05f;
-                if (Input.mousePosition.x < r)
+                float reach = Screen.width * 0.05f;
+                if (Input.mousePosition.x < reach)
                 {
-                    if (Input.mousePosition.y < r)
+                    if (Input.mousePosition.y < reach)
                     {
                         _start_time = Time.time;
                     }
