@@ -87,7 +87,7 @@ public class PhoSetPosition : Photon.PunBehaviour
                         dictPlayer[pPlayer.name] = countPos;
                     }
 
-                    GameObject goTmp = (GameObject)Instantiate(goPFPlayer, Vector3.zero, Quaternion.identity);
+                    GameObject goTmp = Instantiate(goPFPlayer, Vector3.zero, Quaternion.identity);
                     goTmp.transform.parent = goParent.transform;
                     goTmp.name = pPlayer.name;
                     PDPlayer pdplayer = goTmp.GetComponent<PDPlayer>();

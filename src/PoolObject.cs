@@ -38,7 +38,7 @@ public static class PoolObject {
         }
 
         for (int i = 0; i < count; i++) {
-            GameObject go = GameObject.Instantiate(prefab) as GameObject;
+            GameObject go = GameObject.Instantiate(prefab);
             go.transform.SetParent(poolParent.transform, false);
             go.SetActive(false);
 

@@ -27,7 +27,7 @@ public class PrefabCard : MonoBehaviour {
     private iTween.EaseType es = iTween.EaseType.easeOutCubic;
 	// Use this for initialization
 	void Start () {
-        rect = gameObject.GetComponent<RectTransform>() as RectTransform;
+        rect = gameObject.GetComponent<RectTransform>();
     }
 	
 	// Update is called once per frame
