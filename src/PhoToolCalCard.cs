@@ -73,14 +73,14 @@ public class PhoToolCalCard : MonoBehaviour {
 	public static void FnCalState(PDPlayer pp,int iBuffSum) {
 		if (!pp.isCal) {
 			if (IsSame (pp.pdCard1.iNumMain, pp.pdCard2.iNumMain, pp.pdCard3.iNumMain)) {
-				bool a = IsReang (ValueMaxA (pp.pdCard1.iNumSub), ValueMaxA (pp.pdCard2.iNumSub), ValueMaxA (pp.pdCard3.iNumSub), FindMaxHighA (pp));
-				bool b = IsReang (ValueMinK (pp.pdCard1.iNumSub), ValueMinK (pp.pdCard2.iNumSub), ValueMinK (pp.pdCard3.iNumSub), FindMaxLowA (pp));
+				bool isReangHighA = IsReang (ValueMaxA (pp.pdCard1.iNumSub), ValueMaxA (pp.pdCard2.iNumSub), ValueMaxA (pp.pdCard3.iNumSub), FindMaxHighA (pp));
+				bool isReangLowA = IsReang (ValueMinK (pp.pdCard1.iNumSub), ValueMinK (pp.pdCard2.iNumSub), ValueMinK (pp.pdCard3.iNumSub), FindMaxLowA (pp));
 				int iFindMax = 0;
-				if (a)
+				if (isReangHighA)
 					iFindMax = FindMaxHighA (pp);
-				if (b)
+				if (isReangLowA)
 					iFindMax = FindMaxLowA (pp);
-				if (a || b) {
+				if (isReangHighA || isReangLowA) {
 					pp.iNumCal = 8000 + iFindMax * 10 + ValueMain (pp.pdCard1.iNumMain);
 					pp.enType = enumCardType.Straight;
 					pp.sType = TextCardType (enumCardType.Straight);
@@ -94,10 +94,10 @@ public class PhoToolCalCard : MonoBehaviour {
 
 	public static void FnCalSean(PDPlayer pp,int iBuffSum) {
 		if (!pp.isCal) {
-			int a = FindMaxHighA (pp);
+			int iMaxHighA = FindMaxHighA (pp);
 			if (IsSean (pp.pdCard1.iNumSub) && IsSean (pp.pdCard2.iNumSub) && IsSean (pp.pdCard3.iNumSub)) {
-				int iMaxMain = FindMaxMain (pp, a);
-				pp.iNumCal = 7000 + a * 10 + iMaxMain;
+				int iMaxMain = FindMaxMain (pp, iMaxHighA);
+				pp.iNumCal = 7000 + iMaxHighA * 10 + iMaxMain;
 				pp.enType = enumCardType.Sean;
 				pp.sType = TextCardType (enumCardType.Sean);
 				pp.iNumSum = iBuffSum;
@@ -109,14 +109,14 @@ public class PhoToolCalCard : MonoBehaviour {
 
 	public static void FnCalReang(PDPlayer pp,int iBuffSum) {
 		if (!pp.isCal) {
-			bool a = IsReang (ValueMaxA (pp.pdCard1.iNumSub), ValueMaxA (pp.pdCard2.iNumSub), ValueMaxA (pp.pdCard3.iNumSub), FindMaxHighA (pp));
-			bool b = IsReang (ValueMinK (pp.pdCard1.iNumSub), ValueMinK (pp.pdCard2.iNumSub), ValueMinK (pp.pdCard3.iNumSub), FindMaxLowA (pp));
+			bool isReangHighA = IsReang (ValueMaxA (pp.pdCard1.iNumSub), ValueMaxA (pp.pdCard2.iNumSub), ValueMaxA (pp.pdCard3.iNumSub), FindMaxHighA (pp));
+			bool isReangLowA = IsReang (ValueMinK (pp.pdCard1.iNumSub), ValueMinK (pp.pdCard2.iNumSub), ValueMinK (pp.pdCard3.iNumSub), FindMaxLowA (pp));
 			int iFindMax = 0;
-			if (a)
+			if (isReangHighA)
 				iFindMax = FindMaxHighA (pp);
-			if (b)
+			if (isReangLowA)
 				iFindMax = FindMaxLowA (pp);
-			if (a || b) {
+			if (isReangHighA || isReangLowA) {
 				if (iFindMax != 12) {
 					int iMaxMain = FindMaxMain (pp, iFindMax);
 					pp.iNumCal = 6000 + iFindMax * 10 + iMaxMain;
@@ -150,35 +150,35 @@ public class PhoToolCalCard : MonoBehaviour {
 	}
 
 	public static bool IsReang(int a,int b,int c,int imax) {
-		bool b1 = false;
+		bool isReang = false;
 		if (imax - 1 == (a + b + c) / 3f && a != b && b != c && a != c) {
-			b1 = true;
+			isReang = true;
 		}
-		return b1;
+		return isReang;
 	}
 
 	public static bool IsSean(int i) {
-		bool b1 = false;
+		bool isSean = false;
 		if ((i >= 10) && (i <= 12)) {
-			b1 = true;
+			isSean = true;
 		}
-		return b1;
+		return isSean;
 	}
 
 	public static bool IsSame(int a,int b) {
-		bool b1 = false;
+		bool isSame = false;
 		if (a == b) {
-			b1 = true;
+			isSame = true;
 		}
-		return b1;
+		return isSame;
 	}
 
 	public static bool IsSame(int a,int b,int c) {
-		bool b1 = false;
+		bool isSame = false;
 		if (a == b && b == c) {
-			b1 = true;
+			isSame = true;
 		}
-		return b1;
+		return isSame;
 	}
 
 	public static int ValueSum(int a,int b) {
@@ -220,30 +220,30 @@ public class PhoToolCalCard : MonoBehaviour {
 	}
 
 	public static int ReturnBigMain(PDCard pdCard,int i) {
-		int ib =0;
+		int iMain =0;
 		if (ValueMaxA (pdCard.iNumSub) == i) {
-			ib = ValueMain (pdCard.iNumMain);
+			iMain = ValueMain (pdCard.iNumMain);
 		}
-		return ib;
+		return iMain;
 	}
 
 	public static int ValueMain(int i) {
-		int ib =0;
+		int iMain =0;
 		switch (i) {
 		case 0:
-			ib = 4;
+			iMain = 4;
 			break;
 		case 1:
-			ib = 3;
+			iMain = 3;
 			break;
 		case 2:
-			ib = 2;
+			iMain = 2;
 			break;
 		case 3:
-			ib = 1;
+			iMain = 1;
 			break;
 		}
-		return ib;
+		return iMain;
 	}
 
 	public static string TextCardType(enumCardType enCT) {
