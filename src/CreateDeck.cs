@@ -47,8 +47,8 @@ public class CreateDeck : MonoBehaviour {
         for (int i = 0; i < DeckNumList.Count; i++)
         {
 
-            int a = i % 13;
-            int b = i / 13;
+            int iNumSub = i % 13;
+            int iNumMain = i / 13;
 
 
             GameObject goClone = Instantiate(goPrefab, Vector3.zero, Quaternion.identity);

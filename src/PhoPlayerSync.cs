@@ -223,21 +223,21 @@ public class PhoPlayerSync : Photon.PunBehaviour
 
     public bool SendManagerCal()
     {
-        bool bre = false;
+        bool isPass = false;
         fTimeSM += Time.deltaTime;
         if(fTimeSM >= fTimeSMMax)
         {
             fTimeSM = 0;
-            bre = true;
+            isPass = true;
 
             foreach(KeyValuePair<string, bool> pair in playerNameDict)
             {
                 if (allPlayerDict.ContainsKey(pair.Key) && !pair.Value && allPlayerDict[pair.Key].enConType != EnumConType.Disconnect)
-                    bre = false;
+                    isPass = false;
             }
         }
 
-        if(bre)
+        if(isPass)
         {
             Debug.Log("Pass : " + playerNameDict.Count);
             foreach (KeyValuePair<string, bool> pair in playerNameDict)
@@ -246,7 +246,7 @@ public class PhoPlayerSync : Photon.PunBehaviour
             }
         }
 
-        return bre;
+        return isPass;
     }
 
     public void UpdatePlayerList()

@@ -413,9 +413,9 @@ public class PhoStateMaster : MonoBehaviour {
 		// Draws without replacement. Each call shrinks DeckNumList by one, and it throws when the
 		// list is empty.
 		int i = Random.Range (0, DeckNumList.Count);
-		int r = DeckNumList [i];
+		int iCard = DeckNumList [i];
 		DeckNumList.RemoveAt (i);
-		return r;
+		return iCard;
 	}
 
 	public void FirstDealCard() {
@@ -537,15 +537,15 @@ public class PhoStateMaster : MonoBehaviour {
 	/// example, [a,b,c] might come out as [c,a,b]. The source deck itself is never modified.
 	/// </summary>
 	public List<int> FnClearDeck(){
-		List<int> ls = new List<int>(stSync.cd.DeckNumList.ToArray ());
-		List<int> ls1 = new List<int> ();
+		List<int> listBuff = new List<int>(stSync.cd.DeckNumList.ToArray ());
+		List<int> listNew = new List<int> ();
 
-		while(ls.Count > 0){
-			int i = Random.Range (0, ls.Count);
-			ls1.Add (ls [i]);
-			ls.RemoveAt (i);
+		while(listBuff.Count > 0){
+			int iRan = Random.Range (0, listBuff.Count);
+			listNew.Add (listBuff [iRan]);
+			listBuff.RemoveAt (iRan);
 		}
 
-		return ls1;
+		return listNew;
 	}
 }

@@ -432,15 +432,15 @@ public class PhoStateSync : Photon.PunBehaviour {
 	}
 
 	public bool CheckPlayerEnd() {
-		bool CountAll =false;
+		bool isHavePlayer =false;
 		foreach (KeyValuePair<string,PlayerValue> pair in pySync.allPlayerDict) {
 			if (ToolPhoState.InSitPlay (pair.Value.enPlayType)) {
 				if (pair.Value.position != 10) {
-					CountAll = true;
+					isHavePlayer = true;
 				}
 			}
 		}
-		return CountAll;
+		return isHavePlayer;
 	}
 
 	public bool IsHave3rdCard(Dictionary<string,byte[]> playerCardDict) {

@@ -143,9 +143,9 @@ public class PrefabPlayer : MonoBehaviour {
         bool isGetThird = false;
         // Range on ints excludes the top, so the threshold is 4..7; a sum at or below it draws a
         // third card.
-        int iTwo = UnityEngine.Random.Range(4, 8);
+        int iThreshold = UnityEngine.Random.Range(4, 8);
 
-        if (iNumSum <= iTwo) {
+        if (iNumSum <= iThreshold) {
             isGetThird = true;
         }
 
