@@ -14,7 +14,7 @@ public class PDPosMoney : MonoBehaviour {
 
 	public Vector2 v2MainMoney;
 
-	Vector2 v2Primary, v2Secondary;
+	Vector2 v2From, v2To;
 
 	void Awake()
 	{
@@ -61,15 +61,15 @@ public class PDPosMoney : MonoBehaviour {
 	{
 		if(isDealerGet)
 		{
-			v2Primary = pdPlayer.ps.pm.rtfPosMoneyBet.anchoredPosition;
-			v2Secondary = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
-			pdMoneyBet.AnimMoveInOff(v2Primary,v2Secondary, fTimeSubBet);
+			v2From = pdPlayer.ps.pm.rtfPosMoneyBet.anchoredPosition;
+			v2To = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
+			pdMoneyBet.AnimMoveInOff(v2From,v2To, fTimeSubBet);
 		}
 		else
 		{
-			v2Primary = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
-			v2Secondary = pdPlayer.ps.pm.rtfPosMoneySubBet.anchoredPosition;
-			pdMoneySubBet.AnimMoveIn(v2Primary,v2Secondary, fTimeSubBet);
+			v2From = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
+			v2To = pdPlayer.ps.pm.rtfPosMoneySubBet.anchoredPosition;
+			pdMoneySubBet.AnimMoveIn(v2From,v2To, fTimeSubBet);
 		}
 	}
 
@@ -87,15 +87,15 @@ public class PDPosMoney : MonoBehaviour {
 
 		if(isDealerGet)
 		{
-			v2Primary = pdPlayer.ps.pm.v2MainMoney;
-			v2Secondary = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
-			pdMoney.AnimMoveCom(v2Primary,v2Secondary, fTime,fDelay, pdPlayer);
+			v2From = pdPlayer.ps.pm.v2MainMoney;
+			v2To = pdDealer.ps.pm.rtfPosMoneyBet.anchoredPosition;
+			pdMoney.AnimMoveCom(v2From,v2To, fTime,fDelay, pdPlayer);
 		}
 		else
 		{
-			v2Primary = pdDealer.ps.pm.v2MainMoney;
-			v2Secondary = pdPlayer.ps.pm.rtfPosMoneySubBet.anchoredPosition;
-			pdMoney.AnimMoveCom(v2Primary,v2Secondary, fTime,fDelay, pdPlayer);
+			v2From = pdDealer.ps.pm.v2MainMoney;
+			v2To = pdPlayer.ps.pm.rtfPosMoneySubBet.anchoredPosition;
+			pdMoney.AnimMoveCom(v2From,v2To, fTime,fDelay, pdPlayer);
 		}
 
 		return go;

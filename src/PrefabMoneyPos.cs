@@ -15,8 +15,8 @@ public class PrefabMoneyPos : MonoBehaviour {
     public PrefabMoney pfMoneyBet;
     public PrefabMoney pfMoneySubBet;
 
-    private Vector2 v2Primary;
-    private Vector2 v2Secondary;
+    private Vector2 v2From;
+    private Vector2 v2To;
 
     public void AnimShowMoney () {
         pfMoneyMain.AnimShowIn();
@@ -58,15 +58,15 @@ public class PrefabMoneyPos : MonoBehaviour {
 
     public void AnimSubBet (PrefabPlayer ppDealer, PrefabPlayer ppPlayer, float fTimeSubBet, bool isDealerGet) {
         if (isDealerGet) {
-            v2Primary = Vector2.zero;
+            v2From = Vector2.zero;
             // Dealer bet spot expressed in this seat's bet-label space, found by taking the
             // dealer's nested anchors minus this seat's.
-            v2Secondary = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition - (ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos2.anchoredPosition);
-            pfMoneyBet.AnimMoveInOff(v2Primary, v2Secondary, fTimeSubBet);
+            v2To = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition - (ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos2.anchoredPosition);
+            pfMoneyBet.AnimMoveInOff(v2From, v2To, fTimeSubBet);
         } else {
-            v2Primary = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition - (ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos3.anchoredPosition);
-            v2Secondary = Vector2.zero;
-            pfMoneySubBet.AnimMoveIn(v2Primary, v2Secondary, fTimeSubBet);
+            v2From = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition - (ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos3.anchoredPosition);
+            v2To = Vector2.zero;
+            pfMoneySubBet.AnimMoveIn(v2From, v2To, fTimeSubBet);
         }
     }
 
@@ -83,13 +83,13 @@ public class PrefabMoneyPos : MonoBehaviour {
         pm.SetMoney(iMoneyBet);
 
         if (isDealerGet) {
-            v2Primary = ppPlayer.ps.rtfPos.anchoredPosition + ppPlayer.ps.pmp.rtfMoneyPos.anchoredPosition + ppPlayer.ps.pmp.rtfMoneyPos2.anchoredPosition;
-            v2Secondary = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition;
-            pm.AnimMoveCom(v2Primary, v2Secondary, fTime, fDelay, ppPlayer);
+            v2From = ppPlayer.ps.rtfPos.anchoredPosition + ppPlayer.ps.pmp.rtfMoneyPos.anchoredPosition + ppPlayer.ps.pmp.rtfMoneyPos2.anchoredPosition;
+            v2To = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition;
+            pm.AnimMoveCom(v2From, v2To, fTime, fDelay, ppPlayer);
         } else {
-            v2Primary = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition;
-            v2Secondary = ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos3.anchoredPosition;
-            pm.AnimMoveCom(v2Primary, v2Secondary, fTime, fDelay, ppPlayer);
+            v2From = ppDealer.ps.rtfPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos.anchoredPosition + ppDealer.ps.pmp.rtfMoneyPos2.anchoredPosition;
+            v2To = ppPlayer.ps.rtfPos.anchoredPosition + rtfMoneyPos.anchoredPosition + rtfMoneyPos3.anchoredPosition;
+            pm.AnimMoveCom(v2From, v2To, fTime, fDelay, ppPlayer);
         }
         
         
