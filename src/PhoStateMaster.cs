@@ -139,7 +139,6 @@ public class PhoStateMaster : MonoBehaviour {
 			} else {
 				stSync.enState = EnumState.WaitForNewTurn;
 			}
-			// Every branch ends the round at ToEndGame, whatever CheckPlayerEnd returns.
 			break;
 		case EnumState.WaitDealCard3rd:
 			pySync.SendManagerClear ();
@@ -196,6 +195,7 @@ public class PhoStateMaster : MonoBehaviour {
 			} else {
 				stSync.enState = EnumState.ToEndGame;
 			}
+			// Every branch ends the round at ToEndGame, whatever CheckPlayerEnd returns.
 			break;
 		case EnumState.ToEndGame:
 			// Disconnected players are skipped; UpdateRemovePlayer removes them once the state
