@@ -347,7 +347,7 @@ public class CreateRoomUI : PunBehaviour
 
         // The same 45 times rule. Currency "11" is divided by 100 before comparing, so it is
         // stored in hundredths.
-        int userCanBet = (int)info.betMax * 45;
+        int userCanBet = info.betMax * 45;
 
         if (PF_User.info.UserVirtualCurrency["11"] / 100f >= userCanBet)
         {
