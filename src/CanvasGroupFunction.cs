@@ -37,13 +37,13 @@ public class CanvasGroupFunction : MonoBehaviour
     }
 
     [ContextMenu("Set Show")]
-    void SetShow1()
+    void SetShowTemp()
     {
         ShowTemp(true);
     }
 
     [ContextMenu("Set Hide")]
-    void SetHide1()
+    void SetHideTemp()
     {
         ShowTemp(false);
     }

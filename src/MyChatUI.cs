@@ -319,7 +319,7 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
         public float timeout = 180;
         public MyChatUI chat;
         float _next_time;
-        float _next_time_2;
+        float _next_timeout_time;
 
         [System.Serializable]
         public class OnlineState
@@ -352,7 +352,7 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
         {
             // First ping goes out 10 seconds after login; later ones every delayEcho seconds.
             _next_time = Time.time + 10;
-            _next_time_2 = Time.time + delayTimeout;
+            _next_timeout_time = Time.time + delayTimeout;
         }
 
         public void EchoUpdate()
@@ -372,9 +372,9 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
         {
             if (!enable)
                 return;
-            if (Time.time > _next_time_2)
+            if (Time.time > _next_timeout_time)
             {
-                _next_time_2 = Time.time + delayTimeout;
+                _next_timeout_time = Time.time + delayTimeout;
                 TestTimeout();
             }
         }
