@@ -78,12 +78,12 @@ public class HandleCallbackLobby : MonoBehaviour, IPunCallbacks
     }
 
     void ShowPing(bool show) {
-        var pingText = GetComponent<PingHandle>();
-        if (pingText) {
+        var ping = GetComponent<PingHandle>();
+        if (ping) {
             // Toggles only on change so the text object is not flipped redundantly.
-            if (pingText.enabled != show) {
-                pingText.enabled = show;
-                pingText.text.gameObject.SetActive(show);
+            if (ping.enabled != show) {
+                ping.enabled = show;
+                ping.text.gameObject.SetActive(show);
             }
         }
     }

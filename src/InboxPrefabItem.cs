@@ -32,10 +32,10 @@ public class InboxPrefabItem : MonoBehaviour
         this.index = index;
 
         var data = mail_data.Value.Split('_');
-        var user_name = PlayerPrefs.GetString(data[0] + "_avatar", "nodata");
+        var avatar = PlayerPrefs.GetString(data[0] + "_avatar", "nodata");
         // "nodata" means no avatar is cached for the sender yet, so the profile is loaded before
         // the picture is set.
-        if (user_name == "nodata")
+        if (avatar == "nodata")
         {
 
             UserViewWindow.LoadData(data[0], delegate

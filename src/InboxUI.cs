@@ -49,8 +49,8 @@ public class InboxUI : MonoBehaviour
         {
             var t = root.GetChild(i);
             var g = t.gameObject;
-            var prefab = g.GetComponent<InboxPrefabItem>();
-            if (g.activeSelf && prefab.deleteButton.interactable)
+            var item = g.GetComponent<InboxPrefabItem>();
+            if (g.activeSelf && item.deleteButton.interactable)
             {
                 c++;
             }

@@ -175,13 +175,13 @@ public class SocketIOChat : MonoBehaviour
             message = message
         };
 
-        var recivedMessageChannel = new _SM_with_channel
+        var messageWithChannel = new _SM_with_channel
         {
             channel = channel,
             message = JsonUtility.ToJson(mm)
         };
 
-        io.Emit("send message", new _SendMessage() { message = JsonUtility.ToJson(recivedMessageChannel) });
+        io.Emit("send message", new _SendMessage() { message = JsonUtility.ToJson(messageWithChannel) });
     }
 
     /// <summary>
