@@ -117,9 +117,9 @@ public class FacebookScript : MonoBehaviour {
 			if(callback.ResultDictionary.ContainsKey("name"))PF_User.FacebookName = callback.ResultDictionary ["name"].ToString();
 			Debug.Log ("4");
 
-			string temp = PlayerPrefs.GetString (PF_User.FacebookID +"_localaccount", "nolocalaccount");
+			string local_account = PlayerPrefs.GetString (PF_User.FacebookID +"_localaccount", "nolocalaccount");
 			Debug.Log ("5");
-			if (temp == "nolocalaccount") {
+			if (local_account == "nolocalaccount") {
 				LoginWithPlayFabRequest login = new LoginWithPlayFabRequest{
 					TitleId = GetComponent<MainPlayfab> ().setting.TitleId,
 					Username = PF_User.FacebookID,

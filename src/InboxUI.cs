@@ -74,7 +74,7 @@ public class InboxUI : MonoBehaviour
 
     IEnumerator UpdateDeleteAll()
     {
-        int flag = 0;
+        int succeeded = 0;
         bool failed = false;
         // Integer division: with max 25 and limit 10 only slots 0 to 19 would be removed.
         int time = max / limit;
@@ -93,7 +93,7 @@ public class InboxUI : MonoBehaviour
             PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest() { KeysToRemove = s_keys },
                 delegate (UpdateUserDataResult r)
                 {
-                    flag++;
+                    succeeded++;
                 },
                 delegate (PlayFabError e)
                 {
@@ -106,7 +106,7 @@ public class InboxUI : MonoBehaviour
 
         // Waits until every batch succeeds; after a failed batch the list stays as it is, usable
         // again, and the next refresh shows what the server still holds.
-        while (flag != time && !failed)
+        while (succeeded != time && !failed)
         {
             yield return new WaitForSeconds(0.25f);
         }

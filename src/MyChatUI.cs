@@ -234,25 +234,25 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
         {
             // A new line is built per sender; messages[i] must be JSON for GotMessage, matched to
             // senders by index.
-            Text temp = Instantiate<Text>(prefab);
+            Text line = Instantiate<Text>(prefab);
             GotMessage gm = JsonUtility.FromJson<GotMessage>(messages[i].ToString());
-            temp.text = ColorHelper.ToHexTag(color.header) + gm.displayname + ": </color>" + ColorHelper.ToHexTag(color.main) + gm.message + "</color>";
-            list.Add(temp);
-            temp.transform.SetParent(root, false);
-            temp.name = senders[i];
+            line.text = ColorHelper.ToHexTag(color.header) + gm.displayname + ": </color>" + ColorHelper.ToHexTag(color.main) + gm.message + "</color>";
+            list.Add(line);
+            line.transform.SetParent(root, false);
+            line.name = senders[i];
             // The lambda captures this iteration's gm, so each line opens the profile of its own
             // author.
-            temp.GetComponent<Button>().onClick.AddListener(() =>
+            line.GetComponent<Button>().onClick.AddListener(() =>
             {
                 UserViewWindow.Open(gm.username, () => { });
             });
-            temp.gameObject.SetActive(true);
+            line.gameObject.SetActive(true);
             // Own messages align right and everyone else's left, keyed on the account username
             // rather than the display name.
             if (gm.username == PF_User.info.AccountInfo.Username)
-                temp.alignment = TextAnchor.MiddleRight;
+                line.alignment = TextAnchor.MiddleRight;
             else
-                temp.alignment = TextAnchor.MiddleLeft;
+                line.alignment = TextAnchor.MiddleLeft;
         }
 
         // Trims from the front, so the oldest lines go first.
@@ -394,17 +394,17 @@ public class MyChatUI : MonoBehaviour, IChatClientListener
 
         public string GetEchoString(string user_name, string state)
         {
-            StatusMessage obj = new StatusMessage();
-            obj.id = user_name;
-            obj.status = state;
-            obj.time = TimeHelper.TimeToString(System.DateTime.UtcNow);
-            return JsonUtility.ToJson(obj);
+            StatusMessage message = new StatusMessage();
+            message.id = user_name;
+            message.status = state;
+            message.time = TimeHelper.TimeToString(System.DateTime.UtcNow);
+            return JsonUtility.ToJson(message);
         }
 
         void Echo()
         {
-            string str = GetEchoString();
-            if (!string.IsNullOrEmpty(str))
+            string echo = GetEchoString();
+            if (!string.IsNullOrEmpty(echo))
             {
                 chat.socket.PublishMessage(chat.Channels[1], GetEchoString());
             }

@@ -11,17 +11,17 @@ public class NoticScript : MonoBehaviour
     {
         // Loads the prefab by name from a Resources folder; a different custom_prefab must also
         // carry a NoticScript with these fields assigned.
-        NoticScript pf = Resources.Load<NoticScript>(custom_prefab);
-        NoticScript p = Instantiate(pf);
-        p.tMessage.text = message;
-        p.tButton.text = button;
+        NoticScript prefab = Resources.Load<NoticScript>(custom_prefab);
+        NoticScript notice = Instantiate(prefab);
+        notice.tMessage.text = message;
+        notice.tButton.text = button;
         // The popup destroys itself after running the callback, so each instance handles one
         // click.
-        p.button.onClick.AddListener(() => {
+        notice.button.onClick.AddListener(() => {
             onClick();
-            Destroy(p.gameObject);
+            Destroy(notice.gameObject);
         });
         Debug.Log("show noti: " + message + "_" + button);
-        return p;
+        return notice;
     }
 }

@@ -168,7 +168,7 @@ public class SocketIOChat : MonoBehaviour
     /// </summary>
     public void PublishMessage(string channel, string message)
     {
-        var mm = new MyChatUI.GotMessage()
+        var chatMessage = new MyChatUI.GotMessage()
         {
             username = PF_User.info.AccountInfo.Username,
             displayname = PF_User.info.AccountInfo.TitleInfo.DisplayName,
@@ -178,7 +178,7 @@ public class SocketIOChat : MonoBehaviour
         var messageWithChannel = new _SM_with_channel
         {
             channel = channel,
-            message = JsonUtility.ToJson(mm)
+            message = JsonUtility.ToJson(chatMessage)
         };
 
         io.Emit("send message", new _SendMessage() { message = JsonUtility.ToJson(messageWithChannel) });
@@ -190,7 +190,7 @@ public class SocketIOChat : MonoBehaviour
     /// </summary>
     public void PrivateMessage(string target_username, string target_displayname, string message)
     {
-        var mm = new MyChatUI.PM()
+        var pm = new MyChatUI.PM()
         {
             to_username = target_username,
             to_display_name = target_displayname,
@@ -202,7 +202,7 @@ public class SocketIOChat : MonoBehaviour
         {
             username = PF_User.info.AccountInfo.Username,
             whisperto = target_username,
-            message = JsonUtility.ToJson(mm)
+            message = JsonUtility.ToJson(pm)
         };
 
         io.Emit("whisper", toPeer);
