@@ -892,7 +892,7 @@ public class PokdengHand : Photon.PunBehaviour
         Action<ExecuteCloudScriptResult> OnSuccess = (info) =>
         {
             Debug.Log("pfid: " + playfabID + "_" + hand + " " + info.FunctionResult.ToString());
-            CurrentHand current_hand = JsonUtility.FromJson<CurrentHand>((string)info.FunctionResult.ToString());
+            CurrentHand current_hand = JsonUtility.FromJson<CurrentHand>(info.FunctionResult.ToString());
             localData.Set(current_hand);
             cardCount = localData.HowManyCard;
             onDone();
@@ -976,7 +976,7 @@ public class PokdengHand : Photon.PunBehaviour
     public void OnShouldICallCard(ExecuteCloudScriptResult result)
     {
         Debug.Log(result.FunctionResult + ": " + refer.name.text + " " + refer.subHand.text);
-        S_ViewCard.BotCallCardResult json = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>((string)result.FunctionResult.ToString());
+        S_ViewCard.BotCallCardResult json = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>(result.FunctionResult.ToString());
         if (json.Call3rdCard)
         {
             state = PokdengHand.State.CallCard;
@@ -993,7 +993,7 @@ public class PokdengHand : Photon.PunBehaviour
     }
     public void OnCallCardResult(ExecuteCloudScriptResult result)
     {
-        CurrentHand hand = JsonUtility.FromJson<CurrentHand>((string)result.FunctionResult.ToString());
+        CurrentHand hand = JsonUtility.FromJson<CurrentHand>(result.FunctionResult.ToString());
         localData.Set(hand);
         cardCount = localData.HowManyCard;
         state = PokdengHand.State.ViewingCard;

@@ -75,7 +75,7 @@ namespace Pokdeng
 				timeout = new MyTimeout();
 			}
 			// Fallback time grows with the number of draws: 3 hands give 3 * 4 + 4 = 16 seconds.
-			timeout.Reset((float)callcard_hands.Count * 4f + 4f,()=>{
+			timeout.Reset(callcard_hands.Count * 4f + 4f,()=>{
 				Debug.Log("got timeout");
 				if(PokdengMain.IsMine)
 				{
