@@ -22,9 +22,8 @@ public class ChangeDealerScript : MonoBehaviour
 
         var room_setting = RoomInfoHelper.GetInfo(PhotonNetwork.room);
         var player = Pokdeng.PokdengPlayerScript.LocalPlayer;
-        bool condition = player.money >= room_setting.MinimumDealerMoneyNeed;
 
-        if (condition)
+        if (player.money >= room_setting.MinimumDealerMoneyNeed)
         {
             okButton.interactable = true;
             textButton.text = "ขอเป็นเจ้า";

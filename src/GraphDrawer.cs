@@ -154,8 +154,7 @@ public class GraphDrawer
         foreach (var r in PokdengMain.Singleton.result)
         {
             HistoryEntry temp = GameObject.Instantiate(prefabHistroyEntry);
-            bool is_able_to_set = temp.Set(r.Value);
-            if (!is_able_to_set)
+            if (!temp.Set(r.Value))
             {
                 GameObject.Destroy(temp.gameObject);
                 continue;

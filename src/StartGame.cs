@@ -185,9 +185,8 @@ public class StartGame : MonoBehaviour {
 
     void OnGameStateChange(object state, object prev_state) {
         PokdengMain.State _state = (PokdengMain.State)state;
-        bool flag = _state == PokdengMain.State.Waiting || _state == PokdengMain.State.NextGame;
         // Disconnected players are only cleared by the master client, and only between rounds.
-        if (PhotonNetwork.isMasterClient && flag) {
+        if (PhotonNetwork.isMasterClient && (_state == PokdengMain.State.Waiting || _state == PokdengMain.State.NextGame)) {
             PokdengPlayerScript[] players = GameObject.FindObjectsOfType<PokdengPlayerScript>();
             for (int i = 0; i < players.Length; i++) {
                 HandlePhotonCallback.TryToRemoveDCedPlayer(players[i]);

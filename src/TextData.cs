@@ -70,8 +70,7 @@ public class TextData
     public static string[] hand_audio_value(Pokdeng.PokdengHand.CurrentHand hand, Pokdeng.PokdengPlayerScript player, int hand_index)
     {
         List<string> arr = new List<string>();
-        int count = player.handCount;
-        if (count > 1)
+        if (player.handCount > 1)
         {
             arr.Add("hand" + hand_index);
         }

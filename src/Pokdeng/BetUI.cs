@@ -110,8 +110,7 @@ namespace Pokdeng
         }
         public int BetMoneyConvertToOption(int bet_money)
         {
-            int index = (bet_money - betMin) / multiply;
-            return index;
+            return (bet_money - betMin) / multiply;
         }
 
         public void OnGameStateChange(object state, object old_state)

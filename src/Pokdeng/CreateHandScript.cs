@@ -225,8 +225,7 @@ namespace Pokdeng
         public static int FindEmptySeat()
         {
             RoomScript room = PokdengMain.Singleton.GetComponent<RoomScript>();
-            int seat_index = room.FindEmptySeat();
-            return seat_index;
+            return room.FindEmptySeat();
         }
 
         public static int GetHand()

@@ -31,8 +31,7 @@ namespace Pokdeng
         {
             if (PhotonNetwork.room.CustomProperties.ContainsKey("dealer"))
             {
-                object playfabID = PhotonNetwork.room.CustomProperties["dealer"];
-                if (string.IsNullOrEmpty((string)playfabID))
+                if (string.IsNullOrEmpty((string)PhotonNetwork.room.CustomProperties["dealer"]))
                     return false;
 
                 return true;

@@ -86,8 +86,7 @@ namespace Pokdeng
 				who_pok_result.Unpack();
 			}
 
-			bool is_playing = PokdengPlayerScript.LocalPlayer.IsPlaying;
-			if(is_playing)
+			if(PokdengPlayerScript.LocalPlayer.IsPlaying)
 			{
 				
 				if(PokdengHand.IsDealer)
@@ -188,8 +187,7 @@ namespace Pokdeng
 					
 					if(PokdengPlayerScript.LocalPlayer.autoplay.IsAutoplay)
 					{
-						bool should_call = PokdengPlayerScript.LocalPlayer.autoplay.ShouldICallCard(my_hands[a].localData);
-						if(should_call)
+						if(PokdengPlayerScript.LocalPlayer.autoplay.ShouldICallCard(my_hands[a].localData))
 						{
 							MainTextUI.Singleton.ClickYes(a);
 						}

@@ -54,8 +54,7 @@ namespace Pokdeng
                 // paths share the callback above.
                 if (pps.autoplay.IsAutoplay)
                 {
-                    bool should_call = pps.autoplay.ShouldICallCard(dealer_hand.localData);
-                    if (should_call)
+                    if (pps.autoplay.ShouldICallCard(dealer_hand.localData))
                     {
                         MainTextUI.Singleton.ClickYes(); // call pok cards
                     }
@@ -68,8 +67,7 @@ namespace Pokdeng
                 // สกอร์ต่ำ
                 if (dealer_hand.localData.score <= ForceCallCardIfScoreLowerThan)
                 {
-                    string text = "ได้แต้มต่ำกว่า 3 จะบังคับจั่ว";
-                    MainTextUI.Singleton.windows[0].text.text = text;
+                    MainTextUI.Singleton.windows[0].text.text = "ได้แต้มต่ำกว่า 3 จะบังคับจั่ว";
                     MainTextUI.Singleton.ClickYes();// call pok cards
                 }
 

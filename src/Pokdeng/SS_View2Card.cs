@@ -44,8 +44,7 @@ namespace Pokdeng
             if (hands == null) hands = new List<PokdengHand>();
             hands.Clear();
 
-            List<PokdengHand> my_1_hands = PokdengMain.Hands.FindAll(h => h.IsMyHand && h.IsPlaying);
-            hands.AddRange(my_1_hands);
+            hands.AddRange(PokdengMain.Hands.FindAll(h => h.IsMyHand && h.IsPlaying));
 
             // Disconnected hands owned by this client are marked done first, so they never hold up
             // the all-finished check.

@@ -57,9 +57,7 @@ namespace Pokdeng
 
             _next_time = PhotonNetwork.time + 0.3;
 
-            int finish_3_card = PokdengMain.Hands.Count(h => h.state == PokdengHand.State.ViewingCard);
-
-            if (finish_3_card <= 0)
+            if (PokdengMain.Hands.Count(h => h.state == PokdengHand.State.ViewingCard) <= 0)
             {
                 OnDone();
                 is_initial = false;
@@ -106,9 +104,7 @@ namespace Pokdeng
 
         protected bool IsSomeoneHave2Cards()
         {
-            int count = PokdengMain.Hands.Count(h => h.cardCountByGraphics == 2 && !h.isResult && !h.IsDealerHand);
-
-            return count >= 1;
+            return PokdengMain.Hands.Count(h => h.cardCountByGraphics == 2 && !h.isResult && !h.IsDealerHand) >= 1;
         }
 
 

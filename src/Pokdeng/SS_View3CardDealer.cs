@@ -55,9 +55,7 @@ namespace Pokdeng
 
             _next_time = PhotonNetwork.time + 0.3;
 
-            int finish_3_card = PokdengMain.Hands.Count(h => h.state == PokdengHand.State.ViewingCard);
-
-            if (finish_3_card <= 0)
+            if (PokdengMain.Hands.Count(h => h.state == PokdengHand.State.ViewingCard) <= 0)
             {
                 OnDone();
                 is_initial = false;

@@ -96,16 +96,14 @@ namespace Pokdeng
 				
 				// A score of 3 or less always answers no before autoplay is asked, so a score of
 				// exactly 3 is skipped too.
-				bool should_skip = dealer.localData.score <= 3;
-				if ( should_skip )
+				if ( dealer.localData.score <= 3 )
 				{
 					Debug.Log( "on ask test 3 card: got score lower than 3 -> skip" );
 					MainTextUI.Singleton.ClickNo();
 				}
 				else if ( PokdengPlayerScript.LocalPlayer.autoplay.IsAutoplay )
 				{
-					bool should = PokdengPlayerScript.LocalPlayer.autoplay.ShouldITest3Card( dealer.localData );
-					if ( should )
+					if ( PokdengPlayerScript.LocalPlayer.autoplay.ShouldITest3Card( dealer.localData ) )
 					{
 						MainTextUI.Singleton.ClickYes();
 						Debug.Log( "on ask test 3 card: bot yes" );
