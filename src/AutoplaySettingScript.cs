@@ -262,9 +262,9 @@ public class AutoplaySettingScript : MonoBehaviour
             
             foreach (var item in setting1)
             {
-                GameObject obj = PoolObject.GetPoolItem(script.prefabToggleSetting);
-                MyToggleScript my = obj.GetComponent<MyToggleScript>();
-                obj.name = "setting1";
+                GameObject toggle_object = PoolObject.GetPoolItem(script.prefabToggleSetting);
+                MyToggleScript my = toggle_object.GetComponent<MyToggleScript>();
+                toggle_object.name = "setting1";
 
                 my.text.text = item.ToString();
                 my.Reset();
@@ -273,18 +273,18 @@ public class AutoplaySettingScript : MonoBehaviour
                 my.toggle.onValueChanged.RemoveAllListeners();
                 my.toggle.onValueChanged.AddListener(my.OnToggleChangeValue);
 
-                obj.transform.SetParent(script.rootSetting1, false);
-                obj.transform.SetAsLastSibling();
-                obj.SetActive(true);
+                toggle_object.transform.SetParent(script.rootSetting1, false);
+                toggle_object.transform.SetAsLastSibling();
+                toggle_object.SetActive(true);
 
-                tempSetting.Add(obj);
+                tempSetting.Add(toggle_object);
             }
             
             foreach (var item in setting2)
             {
-                GameObject obj = PoolObject.GetPoolItem(script.prefabToggleSetting);
-                MyToggleScript my = obj.GetComponent<MyToggleScript>();
-                obj.name = "setting2";
+                GameObject toggle_object = PoolObject.GetPoolItem(script.prefabToggleSetting);
+                MyToggleScript my = toggle_object.GetComponent<MyToggleScript>();
+                toggle_object.name = "setting2";
 
                 my.text.text = item.ToString();
                 my.Reset();
@@ -293,18 +293,18 @@ public class AutoplaySettingScript : MonoBehaviour
                 my.toggle.onValueChanged.RemoveAllListeners();
                 my.toggle.onValueChanged.AddListener(my.OnToggleChangeValue);
 
-                obj.transform.SetParent(script.rootSetting2, false);
-                obj.transform.SetAsLastSibling();
-                obj.SetActive(true);
+                toggle_object.transform.SetParent(script.rootSetting2, false);
+                toggle_object.transform.SetAsLastSibling();
+                toggle_object.SetActive(true);
 
-                tempSetting.Add(obj);
+                tempSetting.Add(toggle_object);
             }
 
             foreach (var item in setting3)
             {
-                GameObject obj = PoolObject.GetPoolItem(script.prefabToggleSetting);
-                MyToggleScript my = obj.GetComponent<MyToggleScript>();
-                obj.name = "setting3";
+                GameObject toggle_object = PoolObject.GetPoolItem(script.prefabToggleSetting);
+                MyToggleScript my = toggle_object.GetComponent<MyToggleScript>();
+                toggle_object.name = "setting3";
 
                 my.text.text = item.ToString();
                 my.Reset();
@@ -313,11 +313,11 @@ public class AutoplaySettingScript : MonoBehaviour
                 my.toggle.onValueChanged.RemoveAllListeners();
                 my.toggle.onValueChanged.AddListener(my.OnToggleChangeValue);
 
-                obj.transform.SetParent(script.rootSetting3, false);
-                obj.transform.SetAsLastSibling();
-                obj.SetActive(true);
+                toggle_object.transform.SetParent(script.rootSetting3, false);
+                toggle_object.transform.SetAsLastSibling();
+                toggle_object.SetActive(true);
 
-                tempSetting.Add(obj);
+                tempSetting.Add(toggle_object);
             }
         }
     }

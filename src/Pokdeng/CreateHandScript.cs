@@ -160,8 +160,8 @@ namespace Pokdeng
                 return;
             }
             Debug.Log("Create Hand OK" + seat_index);
-            GameObject obj = PhotonNetwork.Instantiate(handPrefab, Vector3.zero, Quaternion.identity, 0);
-            PokdengHand hand = obj.GetComponent<PokdengHand>();
+            GameObject hand_object = PhotonNetwork.Instantiate(handPrefab, Vector3.zero, Quaternion.identity, 0);
+            PokdengHand hand = hand_object.GetComponent<PokdengHand>();
 
             hand._owner = PokdengPlayerScript.LocalPlayer.photonView.viewID;
             hand._playfabID = PF_User.info.AccountInfo.PlayFabId;

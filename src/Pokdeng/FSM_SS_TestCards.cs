@@ -45,15 +45,15 @@ namespace Pokdeng
             {
                 // testing all cards (with handcount >= 3)
                 List<PokdengHand> list = PokdengMain.Hands.FindAll((PokdengHand h) => { return !h.IsDealerHand && h.cardCountByGraphics == 3 && !h.isResult && h.IsPlaying; });
-                List<string> str = new List<string>();
+                List<string> hand_ids = new List<string>();
                 for (int i = 0; i < list.Count; ++i)
                 {
-                    str.Add(list[i].playfabID + "_" + list[i].hand);
+                    hand_ids.Add(list[i].playfabID + "_" + list[i].hand);
                 }
 
                 // get result
                 if (c_call_result != null) PokdengMain.Singleton.StopCoroutine(c_call_result);
-                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(str, PokdengMain.State.AskDealerCallCard));
+                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(hand_ids, PokdengMain.State.AskDealerCallCard));
             }
         }
         protected virtual void OnTimeout()
@@ -196,15 +196,15 @@ namespace Pokdeng
             {
                 // testing all cards
                 List<PokdengHand> list = PokdengMain.Hands.FindAll((PokdengHand h) => { return !h.IsDealerHand  && !h.isResult && h.IsPlaying; });
-                List<string> str = new List<string>();
+                List<string> hand_ids = new List<string>();
                 for (int i = 0; i < list.Count; ++i)
                 {
-                    str.Add(list[i].playfabID + "_" + list[i].hand);
+                    hand_ids.Add(list[i].playfabID + "_" + list[i].hand);
                 }
 
                 // get result
                 if (c_call_result != null) PokdengMain.Singleton.StopCoroutine(c_call_result);
-                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(str, PokdengMain.State.CloseGame));
+                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(hand_ids, PokdengMain.State.CloseGame));
             }
         }
 
@@ -256,7 +256,7 @@ namespace Pokdeng
                         bool should_use_pok_fast_mode = IsPokFastGame(p_result.viewIDs);
 
                         // get list
-                        List<string> str = new List<string>();
+                        List<string> hand_ids = new List<string>();
                         if (p_result.viewIDs.Length > 0)  // some people got pok
                         {
                             for (int i = 0; i < p_result.viewIDs.Length; ++i)
@@ -265,7 +265,7 @@ namespace Pokdeng
                                 // The dealer's own pok is left out of the request list; it still
                                 // counts in the fast-mode check above.
                                 if (!hand.IsDealerHand)
-                                    str.Add(hand.playfabID + "_" + hand.hand);
+                                    hand_ids.Add(hand.playfabID + "_" + hand.hand);
                             }
 
                             if (should_use_pok_fast_mode)
@@ -277,7 +277,7 @@ namespace Pokdeng
                                 // process to the state called "CallCard". The next state of this state is "CloseGame"
                                 //get result
                                 if (c_call_result != null) PokdengMain.Singleton.StopCoroutine(c_call_result);
-                                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(str, next_state));
+                                c_call_result = PokdengMain.Singleton.StartCoroutine(CallResult(hand_ids, next_state));
                             }
                         }
                         else

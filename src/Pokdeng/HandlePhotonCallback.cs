@@ -311,13 +311,13 @@ namespace Pokdeng
         PokdengPlayerScript GetPlayer(PhotonPlayer player)
         {
             PokdengPlayerScript[] scripts = FindObjectsOfType<PokdengPlayerScript>();
-            PokdengPlayerScript p = null;
-            foreach (PokdengPlayerScript s in scripts)
+            PokdengPlayerScript found = null;
+            foreach (PokdengPlayerScript script in scripts)
             {
-                if (s.playfabId == (string)player.CustomProperties["id"])
-                    p = s;
+                if (script.playfabId == (string)player.CustomProperties["id"])
+                    found = script;
             }
-            return p;
+            return found;
         }
     }
 }

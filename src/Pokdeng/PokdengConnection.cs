@@ -50,9 +50,9 @@ namespace Pokdeng
 				return;
 			}
 
-			foreach(var str in players)
+			foreach(var player in players)
 			{
-				if(playfab_id == str.playfabId)
+				if(playfab_id == player.playfabId)
 				{
 					isDuplicate = true;
 				}

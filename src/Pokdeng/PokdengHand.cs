@@ -679,38 +679,38 @@ public class PokdengHand : Photon.PunBehaviour
     {
         if (photonView.isMine)
         {
-            CurrentHand rrr = new CurrentHand();
-            rrr.Set(localData);
+            CurrentHand reply = new CurrentHand();
+            reply.Set(localData);
 
             if (cardCount == 3)
             {
                 if (!isShow)
                 {
-                    rrr.ResetHand();
-                    rrr.Hand1 = -1;
-                    rrr.Hand2 = -1;
-                    rrr.Hand3 = -1;
+                    reply.ResetHand();
+                    reply.Hand1 = -1;
+                    reply.Hand2 = -1;
+                    reply.Hand3 = -1;
                 }
             }
             else if (cardCount == 2)
             {
                 if (!isShow)
                 {
-                    rrr.ResetHand();
-                    rrr.Hand1 = -1;
-                    rrr.Hand2 = -1;
-                    rrr.Hand3 = -2;
+                    reply.ResetHand();
+                    reply.Hand1 = -1;
+                    reply.Hand2 = -1;
+                    reply.Hand3 = -2;
                 }
             }
             else if (cardCount == 0)
             {
-                rrr.Hand1 = -2;
-                rrr.Hand2 = -2;
-                rrr.Hand3 = -2;
+                reply.Hand1 = -2;
+                reply.Hand2 = -2;
+                reply.Hand3 = -2;
             }
 
             PhotonPlayer requester = PhotonPlayer.Find(pun_player_id);
-            string json = JsonUtility.ToJson(rrr);
+            string json = JsonUtility.ToJson(reply);
             photonView.RPC("RpcReturnHand", requester, json);
         }
     }
@@ -976,8 +976,8 @@ public class PokdengHand : Photon.PunBehaviour
     public void OnShouldICallCard(ExecuteCloudScriptResult result)
     {
         Debug.Log(result.FunctionResult + ": " + refer.name.text + " " + refer.subHand.text);
-        S_ViewCard.BotCallCardResult json = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>(result.FunctionResult.ToString());
-        if (json.Call3rdCard)
+        S_ViewCard.BotCallCardResult bot_result = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>(result.FunctionResult.ToString());
+        if (bot_result.Call3rdCard)
         {
             state = PokdengHand.State.CallCard;
         }

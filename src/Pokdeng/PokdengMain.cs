@@ -69,13 +69,13 @@ namespace Pokdeng
 
                 List<history_item> rawList = new List<history_item>();
 
-                foreach (KeyValuePair<string, AGameResult> i in result)
+                foreach (KeyValuePair<string, AGameResult> pair in result)
                 {
-                    history_item t = new history_item();
-                    t.key = i.Key;
-                    t.game = i.Value;
+                    history_item item = new history_item();
+                    item.key = pair.Key;
+                    item.game = pair.Value;
 
-                    rawList.Add(t);
+                    rawList.Add(item);
                 }
 
                 if (rawList.Count >= 10)
@@ -520,22 +520,22 @@ namespace Pokdeng
             {
                 results = new List<ResultEntry>();
 
-                foreach (SS_CloseGame.Player i in report.player)
+                foreach (SS_CloseGame.Player player in report.player)
                 {
                     ResultEntry entry = new ResultEntry();
 
-                    entry.playfab_id = i.playfab_id;
-                    entry.hand = i.hand;
-                    entry.money = i.money / 100f;
-                    entry.balance = i.balance / 100f;
+                    entry.playfab_id = player.playfab_id;
+                    entry.hand = player.hand;
+                    entry.money = player.money / 100f;
+                    entry.balance = player.balance / 100f;
 
                     entry.cards = new PokdengHand.CurrentHand();
-                    entry.cards.Hand1 = i.card_1;
-                    entry.cards.Hand2 = i.card_2;
-                    entry.cards.Hand3 = i.card_3;
-                    entry.cards.score = i.score;
-                    entry.cards.deng = i.deng;
-                    entry.cards.type = i.type;
+                    entry.cards.Hand1 = player.card_1;
+                    entry.cards.Hand2 = player.card_2;
+                    entry.cards.Hand3 = player.card_3;
+                    entry.cards.score = player.score;
+                    entry.cards.deng = player.deng;
+                    entry.cards.type = player.type;
 
                     this.results.Add(entry);
                 }
@@ -587,9 +587,9 @@ namespace Pokdeng
             result = new Dictionary<string, AGameResult>();
             history_packed target = JsonUtility.FromJson<history_packed>(json);
 
-            foreach (history_item i in target.list)
+            foreach (history_item item in target.list)
             {
-                result.Add(i.key, i.game);
+                result.Add(item.key, item.game);
             }
         }
 
@@ -677,14 +677,14 @@ namespace Pokdeng
             if (!IsReadyToPlay) return;
 
             PokdengHand CurrentDealer = PokdengHand.Dealer;
-            foreach (PokdengHand i in Hands)
+            foreach (PokdengHand hand in Hands)
             {
-                if (CurrentDealer != null && CurrentDealer.playfabID == i.playfabID)
+                if (CurrentDealer != null && CurrentDealer.playfabID == hand.playfabID)
                     continue;
 
-                PokdengPlayerScript script = i.GetOwner;
+                PokdengPlayerScript script = hand.GetOwner;
                 if (script != null)
-                    MoneyUI.ShowBetMoney(script.bet, i.seat);
+                    MoneyUI.ShowBetMoney(script.bet, hand.seat);
             }
         }
 

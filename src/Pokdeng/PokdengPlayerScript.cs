@@ -39,11 +39,11 @@ namespace Pokdeng {
 
         public int handCount {
             get {
-                int cc = 0;
-                if (hand1 != -1) cc++;
-                if (hand2 != -1) cc++;
-                if (hand3 != -1) cc++;
-                return cc;
+                int count = 0;
+                if (hand1 != -1) count++;
+                if (hand2 != -1) count++;
+                if (hand3 != -1) count++;
+                return count;
             }
         }
 
@@ -104,9 +104,9 @@ namespace Pokdeng {
                 for (int i = 0; i < 3; i++) {
                     var tex = SelectAvatarUI.GetProfileAvatar(id);
                     if (tex != null) {
-                        var asd = GetHand(i + 1);
-                        if (asd != null)
-                            asd.refer.profile.texture = tex;
+                        var hand = GetHand(i + 1);
+                        if (hand != null)
+                            hand.refer.profile.texture = tex;
                     }
                 }
             });
@@ -270,11 +270,11 @@ namespace Pokdeng {
 
         private void SendAutoplaySetting() {
             autoplay.Download(() => {
-                var s = TableRefer.Singleton.GetComponent<AutoplaySettingScript>();
-                if (s != null) {
-                    s.temp = new AutoplaySettingScript.SettingValue(autoplay.setting);
+                var setting_script = TableRefer.Singleton.GetComponent<AutoplaySettingScript>();
+                if (setting_script != null) {
+                    setting_script.temp = new AutoplaySettingScript.SettingValue(autoplay.setting);
                     autoplay.setting.isUsing = true;
-                    s.Close(false);
+                    setting_script.Close(false);
                 }
             });
         }

@@ -93,9 +93,9 @@ namespace Pokdeng
 			my_update.Reset(0.5f,()=>{ 
 				if(PokdengMain.IsMine)
 				{
-					int count_not_ready = callcard_hands.Count(h=>{ return (h.state == PokdengHand.State.ViewingCard
+					int count_ready = callcard_hands.Count(h=>{ return (h.state == PokdengHand.State.ViewingCard
 											  								 || h.state == PokdengHand.State.ReadyToResult);                                                                         });
-					if(count_not_ready == callcard_hands.Count)
+					if(count_ready == callcard_hands.Count)
 					{
 						Debug.Log("normal way");
 						PokdengMain.Singleton.gameState = next_state;

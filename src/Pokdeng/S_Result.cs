@@ -575,12 +575,12 @@ namespace Pokdeng
 				int i = 0;
 				foreach ( var s in unpacked )
 				{
-					var asd = s.Split( new char[] { '_' } );
+					var parts = s.Split( new char[] { '_' } );
 					for ( int j = 0 ; j < PokdengMain.Hands.Count ; j++ )
 					{
 						// Each entry must be "<playfabID>_<hand>"; a malformed entry throws from
-						// asd[1] or int.Parse.
-						if ( PokdengMain.Hands[ j ].playfabID == asd[ 0 ] && PokdengMain.Hands[ j ].hand == int.Parse( asd[ 1 ] ) )
+						// parts[1] or int.Parse.
+						if ( PokdengMain.Hands[ j ].playfabID == parts[ 0 ] && PokdengMain.Hands[ j ].hand == int.Parse( parts[ 1 ] ) )
 						{
 							viewIDs[ i ] = PokdengMain.Hands[ j ].photonView.viewID;
 							break;

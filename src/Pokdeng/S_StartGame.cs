@@ -184,9 +184,9 @@ namespace Pokdeng {
         /// done. on_done never runs if a call keeps failing.
         /// </summary>
         IEnumerator jobs(Action on_done) {
-            string[] hl = PokdengPlayerScript.GetHandList();
+            string[] hand_list = PokdengPlayerScript.GetHandList();
             List<start_job> jobs = new List<start_job>();
-            foreach (string item in hl) {
+            foreach (string item in hand_list) {
                 start_job j = new start_job();
                 j.Start("ClearHand", new clearhand_input() {
                     hand = item,

@@ -93,11 +93,11 @@ namespace Pokdeng
             List<string> temp_result = new List<string>();
             foreach (var job in jobs)
             {
-                var json = JsonUtility.FromJson<S_Result.WhoPokResult>(job.result);
+                var who_pok = JsonUtility.FromJson<S_Result.WhoPokResult>(job.result);
 
                 // Results with an empty PokList are dropped, and the rest are joined with commas
                 // into one result.
-                if (!string.IsNullOrEmpty(json.PokList)) temp_result.Add(json.PokList);
+                if (!string.IsNullOrEmpty(who_pok.PokList)) temp_result.Add(who_pok.PokList);
             }
 
             var wpr = new S_Result.WhoPokResult(){
