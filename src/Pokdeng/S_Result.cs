@@ -246,15 +246,15 @@ namespace Pokdeng
 					PlayFabClientAPI.ExecuteCloudScript( new ExecuteCloudScriptRequest()
 					{
 						FunctionName = "bbbb",
-						FunctionParameter = new DDDinput() { SharedGroupId = dealer.playfabID },
+						FunctionParameter = new DealerHandInput() { SharedGroupId = dealer.playfabID },
 						GeneratePlayStreamEvent = true
 					}, r =>
 					{
 						if ( r.FunctionResult != null )
 						{
-							DDD dddd = JsonUtility.FromJson<DDD>( r.FunctionResult.ToString() );
-							Debug.Log( "on dealer show: " + dddd.data.Hand1 + "," + dddd.data.Hand2 + "," + dddd.data.Hand3 + " " + dddd.data.toString() );
-							dealer.photonView.RPC( "RpcShowCard", PhotonTargets.All, JsonUtility.ToJson( dddd.data ) );
+							DealerHandResult dealer_result = JsonUtility.FromJson<DealerHandResult>( r.FunctionResult.ToString() );
+							Debug.Log( "on dealer show: " + dealer_result.data.Hand1 + "," + dealer_result.data.Hand2 + "," + dealer_result.data.Hand3 + " " + dealer_result.data.toString() );
+							dealer.photonView.RPC( "RpcShowCard", PhotonTargets.All, JsonUtility.ToJson( dealer_result.data ) );
 						}
 						else
 						{
@@ -269,13 +269,13 @@ namespace Pokdeng
 		}
 
 		[Serializable]
-		public class DDDinput
+		public class DealerHandInput
 		{
 			public string SharedGroupId;
 		}
 
 		[Serializable]
-		public class DDD
+		public class DealerHandResult
 		{
 			public PokdengHand.CurrentHand data;
 		}
