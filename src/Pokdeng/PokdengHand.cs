@@ -56,7 +56,7 @@ public class PokdengHand : Photon.PunBehaviour
             CardReference.SetCard(cards[0], data.Hand1);
             CardReference.SetCard(cards[1], data.Hand2);
             CardReference.SetCard(cards[2], data.Hand3);
-            bool result = (int)PokdengMain.Singleton.gameState > 7 && data.Hand1 != -1;
+            bool result = (int)PokdengMain.Singleton.gameState > (int)PokdengMain.State.ViewDealCard && data.Hand1 != -1;
             scoreRoot.SetActive(result);
             if (result)
                 score.text = data.toString();
@@ -508,7 +508,7 @@ public class PokdengHand : Photon.PunBehaviour
                         CardReference.SetCard(refer.cards[0], localData.Hand1);
                         CardReference.SetCard(refer.cards[1], localData.Hand2);
                         CardReference.SetCard(refer.cards[2], localData.Hand3);
-                        bool result = (int)PokdengMain.Singleton.gameState > 7;
+                        bool result = (int)PokdengMain.Singleton.gameState > (int)PokdengMain.State.ViewDealCard;
                         refer.scoreRoot.SetActive(result);
                         if (result)
                             refer.score.text = localData.toString();

@@ -226,7 +226,7 @@ namespace Pokdeng
         public void SortSeat(PokdengPlayerScript player)
         {
             localSeats = new List<Transform>();
-            for (int i = 0; i < 10; i++) localSeats.Add(null);
+            for (int i = 0; i < RoomInfoStruct.MaxSeat; i++) localSeats.Add(null);
 
             List<Transform> newSeats = new List<Transform>();
             for (int i = 0; i < seats.Count; i++) newSeats.Add(seats[i].transform);
