@@ -69,8 +69,8 @@ namespace Pokdeng
                 return;
             }
 
-            int hand = EmptySeat.GetHandCount();
-            bool cond_full = hand >= PokdengMain.Singleton.MaxSubHand;
+            int hand_count = EmptySeat.GetHandCount();
+            bool cond_full = hand_count >= PokdengMain.Singleton.MaxSubHand;
             bool cond_is_dealer = PokdengHand.IsDealer;
             bool cond_not_enough = PokdengPlayerScript.LocalPlayer.money < PokdengPlayerScript.LocalPlayer.bet * 10;
 
@@ -109,21 +109,21 @@ namespace Pokdeng
                 return 0;
             }
 
-            int hand = 0;
+            int count = 0;
             if (PokdengPlayerScript.LocalPlayer.hand1 != -1)
             {
-                ++hand;
+                ++count;
             }
             if (PokdengPlayerScript.LocalPlayer.hand2 != -1)
             {
-                ++hand;
+                ++count;
             }
             if (PokdengPlayerScript.LocalPlayer.hand3 != -1)
             {
-                ++hand;
+                ++count;
             }
 
-            return hand;
+            return count;
         }
 
         [System.Serializable]
