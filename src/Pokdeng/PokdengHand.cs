@@ -56,7 +56,7 @@ public class PokdengHand : Photon.PunBehaviour
             CardReference.SetCard(cards[0], data.Hand1);
             CardReference.SetCard(cards[1], data.Hand2);
             CardReference.SetCard(cards[2], data.Hand3);
-            bool result = (int)PokdengMain.Singleton.gameState > 7 && data.Hand1 != -1;
+            bool result = (int)PokdengMain.Singleton.gameState > (int)PokdengMain.State.ViewDealCard && data.Hand1 != -1;
             scoreRoot.SetActive(result);
             if (result)
                 score.text = data.toString();
@@ -508,7 +508,7 @@ public class PokdengHand : Photon.PunBehaviour
                         CardReference.SetCard(refer.cards[0], localData.Hand1);
                         CardReference.SetCard(refer.cards[1], localData.Hand2);
                         CardReference.SetCard(refer.cards[2], localData.Hand3);
-                        bool result = (int)PokdengMain.Singleton.gameState > 7;
+                        bool result = (int)PokdengMain.Singleton.gameState > (int)PokdengMain.State.ViewDealCard;
                         refer.scoreRoot.SetActive(result);
                         if (result)
                             refer.score.text = localData.toString();
@@ -679,38 +679,38 @@ public class PokdengHand : Photon.PunBehaviour
     {
         if (photonView.isMine)
         {
-            CurrentHand rrr = new CurrentHand();
-            rrr.Set(localData);
+            CurrentHand reply = new CurrentHand();
+            reply.Set(localData);
 
             if (cardCount == 3)
             {
                 if (!isShow)
                 {
-                    rrr.ResetHand();
-                    rrr.Hand1 = -1;
-                    rrr.Hand2 = -1;
-                    rrr.Hand3 = -1;
+                    reply.ResetHand();
+                    reply.Hand1 = -1;
+                    reply.Hand2 = -1;
+                    reply.Hand3 = -1;
                 }
             }
             else if (cardCount == 2)
             {
                 if (!isShow)
                 {
-                    rrr.ResetHand();
-                    rrr.Hand1 = -1;
-                    rrr.Hand2 = -1;
-                    rrr.Hand3 = -2;
+                    reply.ResetHand();
+                    reply.Hand1 = -1;
+                    reply.Hand2 = -1;
+                    reply.Hand3 = -2;
                 }
             }
             else if (cardCount == 0)
             {
-                rrr.Hand1 = -2;
-                rrr.Hand2 = -2;
-                rrr.Hand3 = -2;
+                reply.Hand1 = -2;
+                reply.Hand2 = -2;
+                reply.Hand3 = -2;
             }
 
             PhotonPlayer requester = PhotonPlayer.Find(pun_player_id);
-            string json = JsonUtility.ToJson(rrr);
+            string json = JsonUtility.ToJson(reply);
             photonView.RPC("RpcReturnHand", requester, json);
         }
     }
@@ -892,7 +892,7 @@ public class PokdengHand : Photon.PunBehaviour
         Action<ExecuteCloudScriptResult> OnSuccess = (info) =>
         {
             Debug.Log("pfid: " + playfabID + "_" + hand + " " + info.FunctionResult.ToString());
-            CurrentHand current_hand = JsonUtility.FromJson<CurrentHand>((string)info.FunctionResult.ToString());
+            CurrentHand current_hand = JsonUtility.FromJson<CurrentHand>(info.FunctionResult.ToString());
             localData.Set(current_hand);
             cardCount = localData.HowManyCard;
             onDone();
@@ -976,8 +976,8 @@ public class PokdengHand : Photon.PunBehaviour
     public void OnShouldICallCard(ExecuteCloudScriptResult result)
     {
         Debug.Log(result.FunctionResult + ": " + refer.name.text + " " + refer.subHand.text);
-        S_ViewCard.BotCallCardResult json = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>((string)result.FunctionResult.ToString());
-        if (json.Call3rdCard)
+        S_ViewCard.BotCallCardResult bot_result = JsonUtility.FromJson<S_ViewCard.BotCallCardResult>(result.FunctionResult.ToString());
+        if (bot_result.Call3rdCard)
         {
             state = PokdengHand.State.CallCard;
         }
@@ -993,7 +993,7 @@ public class PokdengHand : Photon.PunBehaviour
     }
     public void OnCallCardResult(ExecuteCloudScriptResult result)
     {
-        CurrentHand hand = JsonUtility.FromJson<CurrentHand>((string)result.FunctionResult.ToString());
+        CurrentHand hand = JsonUtility.FromJson<CurrentHand>(result.FunctionResult.ToString());
         localData.Set(hand);
         cardCount = localData.HowManyCard;
         state = PokdengHand.State.ViewingCard;

@@ -75,7 +75,7 @@ namespace Pokdeng
 				timeout = new MyTimeout();
 			}
 			// Fallback time grows with the number of draws: 3 hands give 3 * 4 + 4 = 16 seconds.
-			timeout.Reset((float)callcard_hands.Count * 4f + 4f,()=>{
+			timeout.Reset(callcard_hands.Count * 4f + 4f,()=>{
 				Debug.Log("got timeout");
 				if(PokdengMain.IsMine)
 				{
@@ -93,9 +93,9 @@ namespace Pokdeng
 			my_update.Reset(0.5f,()=>{ 
 				if(PokdengMain.IsMine)
 				{
-					int count_not_ready = callcard_hands.Count(h=>{ return (h.state == PokdengHand.State.ViewingCard
+					int count_ready = callcard_hands.Count(h=>{ return (h.state == PokdengHand.State.ViewingCard
 											  								 || h.state == PokdengHand.State.ReadyToResult);                                                                         });
-					if(count_not_ready == callcard_hands.Count)
+					if(count_ready == callcard_hands.Count)
 					{
 						Debug.Log("normal way");
 						PokdengMain.Singleton.gameState = next_state;

@@ -96,16 +96,14 @@ namespace Pokdeng
 				
 				// A score of 3 or less always answers no before autoplay is asked, so a score of
 				// exactly 3 is skipped too.
-				bool should_skip = dealer.localData.score <= 3;
-				if ( should_skip )
+				if ( dealer.localData.score <= 3 )
 				{
 					Debug.Log( "on ask test 3 card: got score lower than 3 -> skip" );
 					MainTextUI.Singleton.ClickNo();
 				}
 				else if ( PokdengPlayerScript.LocalPlayer.autoplay.IsAutoplay )
 				{
-					bool should = PokdengPlayerScript.LocalPlayer.autoplay.ShouldITest3Card( dealer.localData );
-					if ( should )
+					if ( PokdengPlayerScript.LocalPlayer.autoplay.ShouldITest3Card( dealer.localData ) )
 					{
 						MainTextUI.Singleton.ClickYes();
 						Debug.Log( "on ask test 3 card: bot yes" );
@@ -248,15 +246,15 @@ namespace Pokdeng
 					PlayFabClientAPI.ExecuteCloudScript( new ExecuteCloudScriptRequest()
 					{
 						FunctionName = "bbbb",
-						FunctionParameter = new DDDinput() { SharedGroupId = dealer.playfabID },
+						FunctionParameter = new DealerHandInput() { SharedGroupId = dealer.playfabID },
 						GeneratePlayStreamEvent = true
 					}, r =>
 					{
 						if ( r.FunctionResult != null )
 						{
-							DDD dddd = JsonUtility.FromJson<DDD>( r.FunctionResult.ToString() );
-							Debug.Log( "on dealer show: " + dddd.data.Hand1 + "," + dddd.data.Hand2 + "," + dddd.data.Hand3 + " " + dddd.data.toString() );
-							dealer.photonView.RPC( "RpcShowCard", PhotonTargets.All, JsonUtility.ToJson( dddd.data ) );
+							DealerHandResult dealer_result = JsonUtility.FromJson<DealerHandResult>( r.FunctionResult.ToString() );
+							Debug.Log( "on dealer show: " + dealer_result.data.Hand1 + "," + dealer_result.data.Hand2 + "," + dealer_result.data.Hand3 + " " + dealer_result.data.toString() );
+							dealer.photonView.RPC( "RpcShowCard", PhotonTargets.All, JsonUtility.ToJson( dealer_result.data ) );
 						}
 						else
 						{
@@ -271,13 +269,13 @@ namespace Pokdeng
 		}
 
 		[Serializable]
-		public class DDDinput
+		public class DealerHandInput
 		{
 			public string SharedGroupId;
 		}
 
 		[Serializable]
-		public class DDD
+		public class DealerHandResult
 		{
 			public PokdengHand.CurrentHand data;
 		}
@@ -577,12 +575,12 @@ namespace Pokdeng
 				int i = 0;
 				foreach ( var s in unpacked )
 				{
-					var asd = s.Split( new char[] { '_' } );
+					var parts = s.Split( new char[] { '_' } );
 					for ( int j = 0 ; j < PokdengMain.Hands.Count ; j++ )
 					{
 						// Each entry must be "<playfabID>_<hand>"; a malformed entry throws from
-						// asd[1] or int.Parse.
-						if ( PokdengMain.Hands[ j ].playfabID == asd[ 0 ] && PokdengMain.Hands[ j ].hand == int.Parse( asd[ 1 ] ) )
+						// parts[1] or int.Parse.
+						if ( PokdengMain.Hands[ j ].playfabID == parts[ 0 ] && PokdengMain.Hands[ j ].hand == int.Parse( parts[ 1 ] ) )
 						{
 							viewIDs[ i ] = PokdengMain.Hands[ j ].photonView.viewID;
 							break;
